@@ -12,10 +12,6 @@ namespace RoundsPatchworkPlus.Patches
 {
     public static partial class ModSafetyFixesPatch
     {
-        // Cached reflection infos for RoundsWithBots
-        private static System.Reflection.FieldInfo _fieldAIMovement_pathfindingHandler;
-        private static System.Reflection.FieldInfo _fieldAIModule_playerAPI;
-        private static System.Reflection.FieldInfo _fieldAIPathfind_TargetNode;
 
         public static bool IsBotPlayer(Player p)
         {
@@ -575,7 +571,7 @@ namespace RoundsPatchworkPlus.Patches
             {
                 if (RoundsPatchworkPlusPlugin.Instance != null)
                 {
-                    RoundsPatchworkPlusPlugin.Instance.StartCoroutine(CardMenuCanvasWatchdogCoroutine());
+                    RoundsPatchworkPlusPlugin.Instance.StartCoroutine(CardMenuCanvasWatchdog());
                 }
 
                 // 4. Non-destructive removal of empty categories

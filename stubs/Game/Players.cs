@@ -1,0 +1,164 @@
+// Stand-in for the game's player types (Assembly-CSharp): players, their data, input and character selection.
+using System.Collections.Generic;
+using InControl;
+using UnityEngine;
+
+public class Player : MonoBehaviour
+{
+    public int playerID;
+    public int teamID;
+    public CharacterData data;
+
+    public void FullReset()
+    {
+        data.health = data.maxHealth;
+        data.dead = false;
+    }
+}
+
+public class PlayerManager : MonoBehaviour
+{
+    public static PlayerManager instance;
+    public List<Player> players = new List<Player>();
+
+    public Player GetPlayerWithID(int playerID) => players.Find(p => p != null && p.playerID == playerID);
+
+    public void ResetCharacters()
+    {
+        foreach (Player p in players) p.FullReset();
+    }
+}
+
+public class CharacterData : MonoBehaviour
+{
+    public Player player;
+    public PlayerActions playerActions;
+    public GeneralInput input;
+    public WeaponHandler weaponHandler;
+    public CharacterStatModifiers stats;
+    public PlayerJump jump;
+    public List<CardInfo> currentCards = new List<CardInfo>();
+    public bool isPlaying;
+    public bool dead;
+    public float health = 100f;
+    public float maxHealth = 100f;
+    public float sinceGrounded;
+
+    public void SetAI(PlayerAPI api = null) { }
+}
+
+public class PlayerActions
+{
+    public InputDevice Device { get; set; }
+    public InputControl Down { get; set; } = new InputControl();
+}
+
+public class GeneralInput : MonoBehaviour
+{
+    public enum InputType { Keyboard, Controller, Either, Null }
+    public InputType inputType;
+    public bool controlledElseWhere;
+    public bool jumpIsPressed;
+    public bool jumpWasPressed;
+    public Vector3 direction;
+}
+
+public class PlayerAPI : MonoBehaviour
+{
+    public Player player;
+    public CharacterData data;
+
+    public void Move(Vector2 direction)
+    {
+        data.input.direction = direction;
+    }
+}
+
+public class PlayerJump : MonoBehaviour
+{
+    public int jumps;
+
+    public void Jump(bool forceJump = false, float multiplier = 1f) { jumps++; }
+}
+
+public class CharacterStatModifiers : MonoBehaviour
+{
+    public float health = 1f;
+    public float movementSpeed = 1f;
+    public float jump = 1f;
+    public float sizeMultiplier = 1f;
+}
+
+public class HealthHandler : MonoBehaviour { }
+public class Block : MonoBehaviour { }
+public class Holdable : MonoBehaviour { }
+
+public class Holding : MonoBehaviour
+{
+    public Holdable holdable;
+}
+
+public class PlayerSkinHandler : MonoBehaviour { }
+
+public class SetPlayerSpriteLayer : MonoBehaviour
+{
+    private void Start() { }
+}
+
+public class PlayerName : MonoBehaviour { }
+
+public class WeaponHandler : MonoBehaviour
+{
+    public Gun gun;
+}
+
+public class Gun : MonoBehaviour
+{
+    public float damage = 1f;
+    public float attackSpeed = 1f;
+    public float projectielSimulatonSpeed = 1f;
+    public float reloadTime = 1f;
+    public float reloadTimeAdd;
+    public int ammo;
+    public SoundShotModifier soundShotModifier;
+    public SoundImpactModifier soundImpactModifier;
+}
+
+public class SoundShotModifier { }
+public class SoundImpactModifier { }
+
+public class EmpowerStopBlockObjectFollow : MonoBehaviour
+{
+    private void OnDestroy() { }
+}
+
+public class ReloadTigger : MonoBehaviour
+{
+    private void OnDestroy() { }
+}
+
+public class DuringReloadTrigger : MonoBehaviour
+{
+    private GunAmmo gunAmmo;
+
+    private void Update() { }
+}
+
+public class GunAmmo : MonoBehaviour { }
+
+public class HoverEvent : MonoBehaviour { }
+
+public class CharacterSelectionInstance : MonoBehaviour
+{
+    public Player currentPlayer;
+    public bool isReady;
+    public int currentlySelectedFace;
+    private float counter;
+
+    private void Update() { }
+
+    public void ReadyUp()
+    {
+        isReady = true;
+    }
+}

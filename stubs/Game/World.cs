@@ -1,0 +1,76 @@
+// Stand-in for the game's round, map and menu types (Assembly-CSharp).
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+
+public class GameManager : MonoBehaviour
+{
+    public static GameManager instance;
+    public bool battleOngoing;
+}
+
+public class TimeHandler : MonoBehaviour
+{
+    public float timeStop = 1f;
+    public float gameOverTime = 1f;
+
+    private void Update() { }
+}
+
+public class Map : MonoBehaviour { }
+
+public class MapWrapper
+{
+    public Map Map;
+}
+
+public class MapManager : MonoBehaviour
+{
+    public static MapManager instance;
+    public MapWrapper currentMap;
+}
+
+public class MapTransition : MonoBehaviour
+{
+    private void Start() { }
+}
+
+public class PointVisualizer : MonoBehaviour
+{
+    public float timeToMove = 0.4f;
+    public float timeToScale = 0.4f;
+    public float timeBetween = 0.2f;
+
+    private void Start() { }
+}
+
+public class PhotonMapObject : MonoBehaviour
+{
+    private bool photonSpawned;
+}
+
+public class SoundVolumeManager : MonoBehaviour
+{
+    public static SoundVolumeManager instance;
+    public AudioMixer audioMixer;
+}
+
+public class ListMenuPage : MonoBehaviour
+{
+    public void Open() { ListMenu.instance.selectedPage = this; }
+}
+
+public class ListMenu : MonoBehaviour
+{
+    public static ListMenu instance;
+    public ListMenuPage selectedPage;
+}
+
+public class GoBack : MonoBehaviour
+{
+    public UnityEvent goBackEvent = new UnityEvent();
+    public ListMenuPage target;
+
+    private void Update() { }
+}
