@@ -34,14 +34,15 @@ public class CardChoice : MonoBehaviour
     public CardThemeColor[] cardThemes;
     public int pickrID = -1;
 
-    public Color GetCardColor(CardThemeColor.CardThemeColorType colorType) => Color.white;
-    public Color GetCardColor2(CardThemeColor.CardThemeColorType colorType) => Color.white;
+    public Color GetCardColor(CardThemeColor.CardThemeColorType colorType) => System.Array.Find(cardThemes, t => t.themeType == colorType).targetColor;
+    public Color GetCardColor2(CardThemeColor.CardThemeColorType colorType) => System.Array.Find(cardThemes, t => t.themeType == colorType).bgColor;
 }
 
 public class CardBarHandler : MonoBehaviour
 {
     public static CardBarHandler instance;
+    public List<CardInfo> cards = new List<CardInfo>();
 
-    public void AddCard(int teamId, CardInfo card) { }
-    public void ResetCardBards() { }
+    public void AddCard(int teamId, CardInfo card) { cards.Add(card); }
+    public void ResetCardBards() { cards.Clear(); }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the game's player types (Assembly-CSharp): players, their data, input and character selection.
+using System.Collections;
 using System.Collections.Generic;
 using InControl;
 using UnityEngine;
@@ -13,6 +14,7 @@ public class Player : MonoBehaviour
     {
         data.health = data.maxHealth;
         data.dead = false;
+        data.currentCards.Clear();
     }
 }
 
@@ -25,7 +27,15 @@ public class PlayerManager : MonoBehaviour
 
     public void ResetCharacters()
     {
+        CardBarHandler.instance.ResetCardBards();
         foreach (Player p in players) p.FullReset();
+    }
+
+    /// <summary>Moves a player to its spawn point at the end of the frame.</summary>
+    public IEnumerator Move(Player player, Vector3 targetPos)
+    {
+        yield return new WaitForEndOfFrame();
+        player.transform.position = targetPos;
     }
 }
 
@@ -43,6 +53,7 @@ public class CharacterData : MonoBehaviour
     public float health = 100f;
     public float maxHealth = 100f;
     public float sinceGrounded;
+    public Player lastSourceOfDamage;
 
     public void SetAI(PlayerAPI api = null) { }
 }
@@ -87,22 +98,39 @@ public class CharacterStatModifiers : MonoBehaviour
     public float movementSpeed = 1f;
     public float jump = 1f;
     public float sizeMultiplier = 1f;
+    public List<ReloadTigger> reloadTriggers = new List<ReloadTigger>();
 }
 
 public class HealthHandler : MonoBehaviour { }
-public class Block : MonoBehaviour { }
-public class Holdable : MonoBehaviour { }
+public class Block : MonoBehaviour
+{
+    public List<GameObject> followers = new List<GameObject>();
+}
+
+public class Holdable : MonoBehaviour
+{
+    public int spriteLayer;
+}
 
 public class Holding : MonoBehaviour
 {
     public Holdable holdable;
 }
 
-public class PlayerSkinHandler : MonoBehaviour { }
+public class PlayerSkinHandler : MonoBehaviour
+{
+    public int spriteLayer;
+}
 
 public class SetPlayerSpriteLayer : MonoBehaviour
 {
-    private void Start() { }
+    /// <summary>Puts the player's skin and held weapon on the player's own sprite layer.</summary>
+    private void Start()
+    {
+        int layer = GetComponentInParent<Player>().playerID + 1;
+        GetComponentInParent<PlayerSkinHandler>().spriteLayer = layer;
+        GetComponentInParent<Holding>().holdable.spriteLayer = layer;
+    }
 }
 
 public class PlayerName : MonoBehaviour { }
@@ -129,22 +157,30 @@ public class SoundImpactModifier { }
 
 public class EmpowerStopBlockObjectFollow : MonoBehaviour
 {
-    private void OnDestroy() { }
+    private void OnDestroy()
+    {
+        GetComponentInParent<Block>().followers.Remove(gameObject);
+    }
 }
 
 public class ReloadTigger : MonoBehaviour
 {
-    private void OnDestroy() { }
+    private void OnDestroy()
+    {
+        GetComponentInParent<CharacterStatModifiers>().reloadTriggers.Remove(this);
+    }
 }
 
 public class DuringReloadTrigger : MonoBehaviour
 {
-    private GunAmmo gunAmmo;
+    public bool reloading;
+    private Gun gunAmmo;
 
-    private void Update() { }
+    private void Update()
+    {
+        reloading = gunAmmo.ammo <= 0;
+    }
 }
-
-public class GunAmmo : MonoBehaviour { }
 
 public class HoverEvent : MonoBehaviour { }
 

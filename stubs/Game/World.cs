@@ -1,5 +1,6 @@
 // Stand-in for the game's round, map and menu types (Assembly-CSharp).
 using System.Collections;
+using InControl;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
@@ -15,7 +16,10 @@ public class TimeHandler : MonoBehaviour
     public float timeStop = 1f;
     public float gameOverTime = 1f;
 
-    private void Update() { }
+    private void Update()
+    {
+        Time.timeScale = timeStop * gameOverTime;
+    }
 }
 
 public class Map : MonoBehaviour { }
@@ -34,6 +38,13 @@ public class MapManager : MonoBehaviour
 public class MapTransition : MonoBehaviour
 {
     private void Start() { }
+
+    /// <summary>Moves a map object by the given distance at the end of the frame.</summary>
+    public IEnumerator Move(GameObject target, Vector3 distance)
+    {
+        yield return new WaitForEndOfFrame();
+        target.transform.position += distance;
+    }
 }
 
 public class PointVisualizer : MonoBehaviour
@@ -72,5 +83,13 @@ public class GoBack : MonoBehaviour
     public UnityEvent goBackEvent = new UnityEvent();
     public ListMenuPage target;
 
-    private void Update() { }
+    /// <summary>A back press (a device's Action2 or Escape) goes back to the target page.</summary>
+    private void Update()
+    {
+        if (InputManager.ActiveDevices.Exists(d => d.Action2.WasPressed) || Input.GetKeyDown(KeyCode.Escape))
+        {
+            goBackEvent.Invoke();
+            target.Open();
+        }
+    }
 }
