@@ -124,8 +124,8 @@ public class Gun : MonoBehaviour
     public SoundImpactModifier soundImpactModifier;
 }
 
-public class SoundShotModifier { }
-public class SoundImpactModifier { }
+public class SoundShotModifier { public UnityEngine.Audio.AudioMixerGroup mixerGroup; }
+public class SoundImpactModifier { public UnityEngine.Audio.AudioMixerGroup mixerGroup; }
 
 public class EmpowerStopBlockObjectFollow : MonoBehaviour
 {

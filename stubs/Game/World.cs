@@ -52,7 +52,7 @@ public class PhotonMapObject : MonoBehaviour
 
 public class SoundVolumeManager : MonoBehaviour
 {
-    public static SoundVolumeManager instance;
+    public static SoundVolumeManager instance { get; set; }
     public AudioMixer audioMixer;
 }
 

@@ -843,23 +843,30 @@ namespace RoundsPatchworkPlus.Patches
                             harmony.Patch(t2, new HarmonyMethod(p2), null, null, new HarmonyMethod(f1), null);
                         }
 
+                        // Set regardless of which of the two game OnDestroy targets were found, so
+                        // a missing one is not retried. RoundsWithViewers has its own flag below, so
+                        // an Apply after it loads still reaches it.
+                        _patchedOnDestroyCleanup = true;
+                        RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] EmpowerStopBlock, ReloadTigger & RoundsWithViewers OnDestroy safety patches applied.");
+                    }
+
+                    if (!_patchedRwvOnDestroy)
+                    {
                         Type rwvType = AccessTools.TypeByName("RoundsWithViewers.RWV");
                         if (rwvType != null)
                         {
                             MethodInfo t3 = AccessTools.Method(rwvType, "OnDestroy");
                             MethodInfo p3 = typeof(ModSafetyFixesPatch).GetMethod(nameof(RoundsWithViewers_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                            MethodInfo f1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             // RoundsWithViewers is patched when the finalizer exists, even without
                             // its prefix. The finalizer alone still absorbs OnDestroy exceptions.
                             if (t3 != null && f1 != null)
                             {
                                 harmony.Patch(t3, p3 != null ? new HarmonyMethod(p3) : null, null, null, new HarmonyMethod(f1), null);
+                                _patchedRwvOnDestroy = true;
+                                RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] RoundsWithViewers RWV.OnDestroy safety patch applied.");
                             }
                         }
-
-                        // Set regardless of which of the three OnDestroy targets were found, so a
-                        // missing one is not retried.
-                        _patchedOnDestroyCleanup = true;
-                        RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] EmpowerStopBlock, ReloadTigger & RoundsWithViewers OnDestroy safety patches applied.");
                     }
                 }
                 catch { }
@@ -1575,9 +1582,13 @@ namespace RoundsPatchworkPlus.Patches
                                     harmony.Patch(targetRpc, new HarmonyMethod(prefixRpc, 800), null, null, new HarmonyMethod(finalizerRpc), null);
                             }
                         }
-                        // Set even if neither CPCCore type was present.
-                        _patchedCpcCoreHit = true;
-                        RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] CPCCore bullet collision & damage safety guards applied.");
+                        // Set once a CPCCore type is present, so a later Apply reaches CPCCore when
+                        // it loads after this plugin.
+                        if (cpcType1 != null || cpcType2 != null)
+                        {
+                            _patchedCpcCoreHit = true;
+                            RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] CPCCore bullet collision & damage safety guards applied.");
+                        }
                     }
                 }
                 catch { }

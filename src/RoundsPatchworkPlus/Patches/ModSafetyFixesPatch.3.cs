@@ -203,9 +203,10 @@ namespace RoundsPatchworkPlus.Patches
         return true;
     }
 
-    private static bool DemonicPact_Prefix_Guard(Player __instance)
+    private static bool DemonicPact_Prefix_Guard(Player __0)
     {
-        if (__instance == null || __instance.gameObject == null || __instance.data == null) return false;
+        // The patched Prefix is static, so its player comes as the first argument, not __instance.
+        if (__0 == null || __0.gameObject == null || __0.data == null) return false;
         return true;
     }
 

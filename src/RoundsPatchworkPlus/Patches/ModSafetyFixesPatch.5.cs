@@ -240,9 +240,10 @@ namespace RoundsPatchworkPlus.Patches
 
         #region CPCrafter & Isolation Fixes
 
-        private static bool CPCCrafter_ProjHitPatch_Prefix(ProjectileHit __instance, ref HitInfo hit)
+        private static bool CPCCrafter_ProjHitPatch_Prefix(ProjectileHit __0, ref HitInfo hit)
         {
-            if (__instance == null || hit == null || hit.collider == null)
+            // The patched Prefix is static, so its ProjectileHit comes as the first argument.
+            if (__0 == null || hit == null || hit.collider == null)
             {
                 return false;
             }
@@ -349,7 +350,7 @@ namespace RoundsPatchworkPlus.Patches
 
         #region CPCCore Projectile Hit & RPC Prefixes
 
-        private static bool CPCCore_ProjectileHitPatchHit_Prefix(ProjectileHit __instance, ref HitInfo hit)
+        private static bool CPCCore_ProjectileHitPatchHit_Prefix(ProjectileHit __0, ref HitInfo hit)
         {
             try
             {
@@ -359,7 +360,7 @@ namespace RoundsPatchworkPlus.Patches
                 }
 
                 // Safeguard against missing owner data
-                if (__instance == null || __instance.ownPlayer == null || __instance.ownPlayer.data == null || __instance.ownPlayer.data.stats == null)
+                if (__0 == null || __0.ownPlayer == null || __0.ownPlayer.data == null || __0.ownPlayer.data.stats == null)
                 {
                     return false;
                 }

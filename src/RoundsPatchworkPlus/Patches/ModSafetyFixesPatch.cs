@@ -73,6 +73,7 @@ namespace RoundsPatchworkPlus.Patches
         private static bool _patchedASKRarity = false;
         private static bool _patchedProjectileHitCoroutine = false;
         private static bool _patchedWwmCurseSpam = false;
+        private static bool _patchedRwvOnDestroy = false;
 
         /// <summary>
         /// Field handles looked up on another add-on's types; null means not resolved yet or not
