@@ -94,3 +94,14 @@ namespace BepInEx.Bootstrap
         }
     }
 }
+
+namespace BepInEx.Configuration
+{
+    public class ConfigDescription { }
+
+    public class ConfigEntry<T>
+    {
+        public T Value { get; set; }
+        public ConfigEntry(T value) { Value = value; }
+    }
+}

@@ -25,3 +25,11 @@ namespace UnityEngine.Audio
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.Where(g => g.name.Contains(subPath)).ToArray();
     }
 }
+
+namespace UnityEngine.UI
+{
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+}

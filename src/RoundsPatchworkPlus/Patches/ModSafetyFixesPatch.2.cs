@@ -1141,7 +1141,7 @@ namespace RoundsPatchworkPlus.Patches
                 // ==========================================
                 try
                 {
-                    if (!_patchedMenuLazyVisuals)
+                    if (!_patchedMenuLazyVisuals || !_patchedSandboxLazyVisuals)
                     {
                         Type unboundMenuType = AccessTools.TypeByName("UnboundLib.Utils.UI.ToggleCardsMenuHandler");
                         Type sandboxMenuType = AccessTools.TypeByName("SandboxImprovements.Utilities.CardSpawnMenuHandler");
@@ -1152,7 +1152,7 @@ namespace RoundsPatchworkPlus.Patches
 
                         int totalPatches = 0;
 
-                        if (unboundMenuType != null)
+                        if (unboundMenuType != null && !_patchedMenuLazyVisuals)
                         {
                             // Stored in a static field so that code outside Apply can refer to the
                             // exact SetupCardVisuals overload that was hooked.
@@ -1187,7 +1187,8 @@ namespace RoundsPatchworkPlus.Patches
                             }
                         }
 
-                        if (sandboxMenuType != null)
+                        int unboundPatches = totalPatches;
+                        if (sandboxMenuType != null && !_patchedSandboxLazyVisuals)
                         {
                             _cachedSandboxSetupCardVisuals = AccessTools.Method(sandboxMenuType, "SetupCardVisuals", new Type[] { typeof(CardInfo), typeof(GameObject) });
                             MethodInfo t2Sand = AccessTools.Method(sandboxMenuType, "UpdateVisualsCardObj", new Type[] { typeof(GameObject), typeof(bool?) });
@@ -1204,11 +1205,12 @@ namespace RoundsPatchworkPlus.Patches
                             }
                         }
 
-                        // Set only if at least one menu hook went in, so a later Apply can retry
-                        // once those menu types load.
+                        // Each menu's flag is set only if one of its hooks went in, so a later Apply
+                        // can retry a menu type that loads after the other.
                         if (totalPatches > 0)
                         {
-                            _patchedMenuLazyVisuals = true;
+                            _patchedMenuLazyVisuals |= unboundPatches > 0;
+                            _patchedSandboxLazyVisuals |= totalPatches > unboundPatches;
                             RoundsPatchworkPlusPlugin.Logger?.LogInfo($"[ROUNDS Patchwork Plus] Main menu lazy card visual engine applied ({totalPatches} hooks active, eliminates startup freeze).");
                         }
                     }
@@ -1320,11 +1322,11 @@ namespace RoundsPatchworkPlus.Patches
                 // ==========================================
                 try
                 {
-                    if (!_patchedFastTransitions)
+                    if (!_patchedFastTransitions || !_patchedRwfFastTransitions)
                     {
                         // RWF PlayerSpotlight fade speed override (eliminates 1s spotlight wait & slow visual transitions)
                         Type spotlightType = AccessTools.TypeByName("RWF.UI.PlayerSpotlight");
-                        if (spotlightType != null)
+                        if (spotlightType != null && !_patchedRwfFastTransitions)
                         {
                             // FadeIn and FadeOut are matched by their (float, float) signatures.
                             // These prefixes shorten spotlight waits.
@@ -1345,7 +1347,7 @@ namespace RoundsPatchworkPlus.Patches
 
                         // RWF GameMode round start delay zeroing (eliminates 1s post-player pick & scoreboard wait)
                         Type rwfType = AccessTools.TypeByName("RWF.GameModes.RWFGameMode") ?? AccessTools.TypeByName("RWF.RWFGameMode");
-                        if (rwfType != null)
+                        if (rwfType != null && !_patchedRwfFastTransitions)
                         {
                             MethodInfo targetDoRoundStart = AccessTools.Method(rwfType, "DoRoundStart");
                             MethodInfo targetDoPointStart = AccessTools.Method(rwfType, "DoPointStart");
@@ -1364,7 +1366,7 @@ namespace RoundsPatchworkPlus.Patches
                         // PointVisualizer animation speed acceleration
                         MethodInfo targetStartPoint = AccessTools.Method(typeof(PointVisualizer), "Start");
                         MethodInfo postfixStartPoint = typeof(ModSafetyFixesPatch).GetMethod(nameof(PointVisualizer_Start_Postfix), BindingFlags.NonPublic | BindingFlags.Static);
-                        if (targetStartPoint != null && postfixStartPoint != null)
+                        if (targetStartPoint != null && postfixStartPoint != null && !_patchedFastTransitions)
                         {
                             harmony.Patch(targetStartPoint, postfix: new HarmonyMethod(postfixStartPoint));
                         }
@@ -1372,13 +1374,16 @@ namespace RoundsPatchworkPlus.Patches
                         // MapTransition fast finish
                         MethodInfo targetMapTrans = AccessTools.Method(typeof(MapTransition), "Start");
                         MethodInfo postfixMapTrans = typeof(ModSafetyFixesPatch).GetMethod(nameof(MapTransition_Start_Postfix), BindingFlags.NonPublic | BindingFlags.Static);
-                        if (targetMapTrans != null && postfixMapTrans != null)
+                        if (targetMapTrans != null && postfixMapTrans != null && !_patchedFastTransitions)
                         {
                             harmony.Patch(targetMapTrans, postfix: new HarmonyMethod(postfixMapTrans));
                         }
 
                         // Set even when RWF is absent, because the PointVisualizer and
-                        // MapTransition postfixes are game types and apply on their own.
+                        // MapTransition postfixes are game types and apply on their own; the RWF
+                        // parts have their own flag, so a later Apply reaches RWF when it loads
+                        // after this plugin.
+                        _patchedRwfFastTransitions = spotlightType != null || rwfType != null;
                         _patchedFastTransitions = true;
                         RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] Fast round & point transition patches applied.");
                     }
@@ -1534,9 +1539,11 @@ namespace RoundsPatchworkPlus.Patches
                                 }
                             }
                         }
-                        // Set regardless of how many RootCore or RarityMenu targets were found.
-                        _patchedMenuDictionarySafety = true;
-                        RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] RootCore & RarityMenu KeyNotFoundException safety applied.");
+                        // Set once a RootCore or RarityMenu type was found, so a later Apply reaches
+                        // them when they load after this plugin.
+                        _patchedMenuDictionarySafety = rootCoreType != null || rootCoreNewType != null || rarityMenuType != null;
+                        if (_patchedMenuDictionarySafety)
+                            RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] RootCore & RarityMenu KeyNotFoundException safety applied.");
                     }
                 }
                 catch { }

@@ -56,11 +56,13 @@ namespace RoundsPatchworkPlus.Patches
         private static bool _patchedRoundsWithBots = false;
         private static bool _patchedEveryonePicksBots = false;
         private static bool _patchedMenuLazyVisuals = false;
+        private static bool _patchedSandboxLazyVisuals = false;
         private static bool _patchedFixSoundEffect = false;
         private static bool _patchedDoubleViEffect = false;
         private static bool _patchedCardChoiceTheme = false;
         private static bool _patchedBotSmartNavigation = false;
         private static bool _patchedFastTransitions = false;
+        private static bool _patchedRwfFastTransitions = false;
         private static bool _patchedCpcHit = false;
         private static bool _patchedMapShffuler = false;
         private static bool _patchedGauntletVisual = false;
