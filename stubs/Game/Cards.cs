@@ -16,7 +16,11 @@ public enum PickerType { Team, Player }
 
 public class ApplyCardStats : MonoBehaviour
 {
-    public void Pick(int pickerID, bool forcePick = false, PickerType pickerType = PickerType.Team) { }
+    /// <summary>Gives this card to the picker.</summary>
+    public void Pick(int pickerID, bool forcePick = false, PickerType pickerType = PickerType.Team)
+    {
+        PlayerManager.instance.GetPlayerWithID(pickerID).data.currentCards.Add(GetComponent<CardInfo>());
+    }
 }
 
 public class CardThemeColor
@@ -42,6 +46,7 @@ public class CardBarHandler : MonoBehaviour
 {
     public static CardBarHandler instance;
 
-    public void AddCard(int teamId, CardInfo card) { }
+    public void AddCard(int teamId, CardInfo card) { shown.Add(card); }
     public void ResetCardBards() { }
+    public readonly List<CardInfo> shown = new List<CardInfo>();
 }

@@ -44,7 +44,13 @@ public class CharacterData : MonoBehaviour
     public float maxHealth = 100f;
     public float sinceGrounded;
 
-    public void SetAI(PlayerAPI api = null) { }
+    /// <summary>Hands the player to an AI, which drives it through a PlayerAPI.</summary>
+    public void SetAI(PlayerAPI api = null)
+    {
+        api = api ?? gameObject.AddComponent<PlayerAPI>();
+        api.player = player;
+        api.data = this;
+    }
 }
 
 public class PlayerActions
@@ -155,10 +161,16 @@ public class CharacterSelectionInstance : MonoBehaviour
     public int currentlySelectedFace;
     private float counter;
 
-    private void Update() { }
+    /// <summary>Reads the player's own controls to move between faces.</summary>
+    private void Update()
+    {
+        if (currentPlayer.data.playerActions.Down.WasPressed) currentlySelectedFace++;
+    }
 
     public void ReadyUp()
     {
         isReady = true;
     }
 }
+
+public class PlayerAIPhilip : MonoBehaviour { }

@@ -25,3 +25,11 @@ namespace UnityEngine.Audio
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.Where(g => g.name.Contains(subPath)).ToArray();
     }
 }
+
+namespace TMPro
+{
+    public class TextMeshProUGUI : UnityEngine.UI.Graphic
+    {
+        public string text { get; set; } = "";
+    }
+}

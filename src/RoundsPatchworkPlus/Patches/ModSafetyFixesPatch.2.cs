@@ -1343,24 +1343,6 @@ namespace RoundsPatchworkPlus.Patches
                             }
                         }
 
-                        // RWF GameMode round start delay zeroing (eliminates 1s post-player pick & scoreboard wait)
-                        Type rwfType = AccessTools.TypeByName("RWF.GameModes.RWFGameMode") ?? AccessTools.TypeByName("RWF.RWFGameMode");
-                        if (rwfType != null)
-                        {
-                            MethodInfo targetDoRoundStart = AccessTools.Method(rwfType, "DoRoundStart");
-                            MethodInfo targetDoPointStart = AccessTools.Method(rwfType, "DoPointStart");
-                            // One prefix serves both DoRoundStart and DoPointStart.
-                            MethodInfo prefixRwfStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(RWFGameMode_DoRoundStart_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                            if (targetDoRoundStart != null && prefixRwfStart != null)
-                            {
-                                harmony.Patch(targetDoRoundStart, prefix: new HarmonyMethod(prefixRwfStart));
-                            }
-                            if (targetDoPointStart != null && prefixRwfStart != null)
-                            {
-                                harmony.Patch(targetDoPointStart, prefix: new HarmonyMethod(prefixRwfStart));
-                            }
-                        }
-
                         // PointVisualizer animation speed acceleration
                         MethodInfo targetStartPoint = AccessTools.Method(typeof(PointVisualizer), "Start");
                         MethodInfo postfixStartPoint = typeof(ModSafetyFixesPatch).GetMethod(nameof(PointVisualizer_Start_Postfix), BindingFlags.NonPublic | BindingFlags.Static);
@@ -1381,6 +1363,34 @@ namespace RoundsPatchworkPlus.Patches
                         // MapTransition postfixes are game types and apply on their own.
                         _patchedFastTransitions = true;
                         RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] Fast round & point transition patches applied.");
+                    }
+                }
+                catch { }
+
+                // RWF may load after this plugin's Awake, so its game mode has its own flag, set only
+                // once found, and a later Apply retries it.
+                try
+                {
+                    if (!_patchedRwfRoundStart)
+                    {
+                        // RWF GameMode round start delay zeroing (eliminates 1s post-player pick & scoreboard wait)
+                        Type rwfType = AccessTools.TypeByName("RWF.GameModes.RWFGameMode") ?? AccessTools.TypeByName("RWF.RWFGameMode");
+                        if (rwfType != null)
+                        {
+                            _patchedRwfRoundStart = true;
+                            MethodInfo targetDoRoundStart = AccessTools.Method(rwfType, "DoRoundStart");
+                            MethodInfo targetDoPointStart = AccessTools.Method(rwfType, "DoPointStart");
+                            // One prefix serves both DoRoundStart and DoPointStart.
+                            MethodInfo prefixRwfStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(RWFGameMode_DoRoundStart_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                            if (targetDoRoundStart != null && prefixRwfStart != null)
+                            {
+                                harmony.Patch(targetDoRoundStart, prefix: new HarmonyMethod(prefixRwfStart));
+                            }
+                            if (targetDoPointStart != null && prefixRwfStart != null)
+                            {
+                                harmony.Patch(targetDoPointStart, prefix: new HarmonyMethod(prefixRwfStart));
+                            }
+                        }
                     }
                 }
                 catch { }

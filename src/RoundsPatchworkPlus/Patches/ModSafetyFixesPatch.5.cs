@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace RoundsPatchworkPlus.Patches
 {
+    [HarmonyPatch]
     public static partial class ModSafetyFixesPatch
     {
         #region Smart Navigation & Combat Fallback

@@ -61,6 +61,7 @@ namespace RoundsPatchworkPlus.Patches
         private static bool _patchedCardChoiceTheme = false;
         private static bool _patchedBotSmartNavigation = false;
         private static bool _patchedFastTransitions = false;
+        private static bool _patchedRwfRoundStart = false;
         private static bool _patchedCpcHit = false;
         private static bool _patchedMapShffuler = false;
         private static bool _patchedGauntletVisual = false;

@@ -1,0 +1,33 @@
+// Stand-in for the ModdingUtils add-on: the AI-minion mark on players and the card assignment RPC.
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace ModdingUtils.Extensions
+{
+    public class CharacterDataAdditionalData
+    {
+        public bool isAIMinion;
+    }
+
+    public static class CharacterDataExtension
+    {
+        static readonly ConditionalWeakTable<CharacterData, CharacterDataAdditionalData> table = new ConditionalWeakTable<CharacterData, CharacterDataAdditionalData>();
+
+        public static CharacterDataAdditionalData GetAdditionalData(this CharacterData data) => table.GetOrCreateValue(data);
+    }
+}
+
+namespace ModdingUtils.Utils
+{
+    public class Cards
+    {
+        /// <summary>Gives the player the card of the choice whose shown name is cardName; throws for a name it does not know.</summary>
+        public static void RPCA_AssignCard(string cardName, int playerID, bool reassign, string twoLetterCode, float forceDisplay, float forceDisplayDelay, bool addToCardBar)
+        {
+            CardInfo card = CardChoice.instance.cards.First(c => c.cardName == cardName);
+            Player player = PlayerManager.instance.GetPlayerWithID(playerID);
+            player.data.currentCards.Add(card);
+            if (addToCardBar) CardBarHandler.instance.AddCard(player.teamID, card);
+        }
+    }
+}
