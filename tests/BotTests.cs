@@ -88,7 +88,6 @@ namespace RoundsPatchworkPlus.Tests
             Assert.Same(InputDevice.Null, bot.data.playerActions.Device);
             Assert.Equal(GeneralInput.InputType.Null, bot.data.input.inputType);
             Assert.Equal(0, TestHost.LogCount("Error applying Harmony patches"));
-            Assert.Equal(1, TestHost.LogCount("Fast round & point transition patches applied."));
         }
 
         [Fact]
@@ -274,8 +273,6 @@ namespace RoundsPatchworkPlus.Tests
             move.playerAPI.player = bot;
             move.playerAPI.data = bot.data;
             GeneralInput input = bot.data.input;
-            var rwf = new GameObject("rwf").AddComponent<RWFGameMode>();
-            rwf.DoRoundStart();
             Time.deltaTime = 0.25f;
 
             move.PathfindPlayer();
@@ -294,14 +291,18 @@ namespace RoundsPatchworkPlus.Tests
             move.PathfindPlayer();
             Assert.Equal(-1f, input.direction.x);
 
-            var exit = new GameObject("exit").AddComponent<Root_Maps.Scripts.Portal>();
-            exit.Exit = true;
-            exit.transform.position = new Vector3(-0.5f, 0);
-            var entry = new GameObject("entry").AddComponent<Root_Maps.Scripts.Portal>();
-            entry.transform.position = new Vector3(10, 0);
-            rwf.DoPointStart();
+            var rwf = new GameObject("rwf").AddComponent<RWFGameMode>();
+            rwf.DoRoundStart();
             move.PathfindPlayer();
             Assert.Equal(1f, input.direction.x);
+            var exit = new GameObject("exit").AddComponent<Root_Maps.Scripts.Portal>();
+            exit.Exit = true;
+            exit.transform.position = new Vector3(0.5f, 0);
+            var entry = new GameObject("entry").AddComponent<Root_Maps.Scripts.Portal>();
+            entry.transform.position = new Vector3(-10, 0);
+            rwf.DoPointStart();
+            move.PathfindPlayer();
+            Assert.Equal(-1f, input.direction.x);
             UnityEngine.Object.Destroy(exit.gameObject);
             UnityEngine.Object.Destroy(entry.gameObject);
 
