@@ -1,4 +1,6 @@
-// Stand-in for the RWF add-on: the end-round follower and player spotlight, and the private room's game settings.
+// Stand-in for the RWF add-on: the end-round follower and player spotlight, the private room's game settings and its game mode's round and point starts.
+using System.Collections;
+using System.Runtime.CompilerServices;
 using UnboundLib.GameModes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -61,6 +63,25 @@ namespace RWF
             GameModeManager.SetGameMode(gameMode);
             GameModeManager.CurrentHandler.SetSettings(settings);
             instance.gamemodeHeaderText.text = GameModeManager.CurrentHandler.Name;
+        }
+    }
+}
+
+namespace RWF.GameModes
+{
+    public class RWFGameMode : MonoBehaviour
+    {
+        /// <summary>Waits a moment before play resumes.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEnumerator DoRoundStart()
+        {
+            yield return new WaitForSecondsRealtime(1f);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEnumerator DoPointStart()
+        {
+            yield return new WaitForSecondsRealtime(1f);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the WWC add-on: the plasma weapon's charge bar.
+// Stand-in for the WWC add-on: the plasma weapon's charge bar and the follower that keeps its object on its player.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,6 +18,19 @@ namespace WWC.MonoBehaviours
         private void UpdateChargeBar()
         {
             chargeImage.fillAmount = Mathf.Clamp(charge / gun.reloadTime, 0f, 1f);
+        }
+    }
+}
+
+namespace WWC.UI
+{
+    public class FollowPlayer : MonoBehaviour
+    {
+        public Player player;
+
+        private void Update()
+        {
+            transform.position = player.transform.position;
         }
     }
 }

@@ -33,3 +33,11 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
     }
 }
+
+namespace TMPro
+{
+    public class TextMeshProUGUI : UnityEngine.UI.Graphic
+    {
+        public string text { get; set; } = "";
+    }
+}
