@@ -74,8 +74,6 @@ namespace BepInEx.Bootstrap
     /// <summary>Does the loader's part: loads plugin assemblies, creates each plugin on its own GameObject (Awake), then calls Start.</summary>
     public static class Chainloader
     {
-        public static readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
-
         /// <summary>Loads the plugins, then the add-on assemblies that load after their Awake, then runs each plugin's Start.</summary>
         public static void Start(IEnumerable<string> pluginPaths, IEnumerable<string> addonPaths)
         {
@@ -90,7 +88,6 @@ namespace BepInEx.Bootstrap
             }
             foreach (string path in addonPaths) Assembly.LoadFrom(path);
             foreach (BaseUnityPlugin plugin in started) plugin.Call("Start");
-            Plugins.AddRange(started);
         }
     }
 }

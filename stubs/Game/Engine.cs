@@ -112,7 +112,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get; set; } = "Untagged";
 
         public T GetComponent<T>() => gameObject.components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => gameObject.components.FirstOrDefault(type.IsInstanceOfType);
@@ -145,7 +144,6 @@ namespace UnityEngine
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 position { get; set; }
-        public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
         public int childCount => children.Count;
@@ -174,14 +172,12 @@ namespace UnityEngine
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
         public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 pivot { get; set; }
     }
 
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -214,14 +210,10 @@ namespace UnityEngine
             }
             return new Coroutine();
         }
-
-        public void StopCoroutine(Coroutine routine) { }
-        public void StopAllCoroutines() { }
     }
 
     public class Coroutine { }
     public class YieldInstruction { }
-    public class WaitForSeconds : YieldInstruction { public WaitForSeconds(float seconds) { } }
     public class WaitForSecondsRealtime : YieldInstruction { public WaitForSecondsRealtime(float seconds) { } }
     public class WaitForEndOfFrame : YieldInstruction { }
 
@@ -233,8 +225,6 @@ namespace UnityEngine
         public static Vector2 one => new Vector2(1, 1);
         public static Vector2 up => new Vector2(0, 1);
         public static Vector2 down => new Vector2(0, -1);
-        public static Vector2 left => new Vector2(-1, 0);
-        public static Vector2 right => new Vector2(1, 0);
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public Vector2 normalized => magnitude > 0 ? this / magnitude : zero;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
@@ -273,7 +263,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
@@ -296,7 +285,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
     }
 
-    public enum KeyCode { None, B, R, Escape, Space }
+    public enum KeyCode { None, B, R, Escape }
 
     public static class Input
     {
@@ -345,7 +334,6 @@ namespace UnityEngine.Events
     {
         readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (Action a in listeners.ToList()) a(); }
     }
 }

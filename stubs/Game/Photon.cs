@@ -16,11 +16,6 @@ namespace Photon.Pun
         public static PhotonView GetPhotonView(int viewID) => Object.FindObjectsOfType<PhotonView>().FirstOrDefault(v => v.ViewID == viewID);
     }
 
-    public class MonoBehaviourPun : MonoBehaviour
-    {
-        public PhotonView photonView => GetComponent<PhotonView>();
-    }
-
     public class PhotonView : MonoBehaviour
     {
         public int ViewID { get; set; }

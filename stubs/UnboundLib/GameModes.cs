@@ -35,11 +35,6 @@ namespace UnboundLib.GameModes
         public static void AddHook(string key, Func<IGameModeHandler, IEnumerator> action) => Add(hooks, key, action);
         public static void AddOnceHook(string key, Func<IGameModeHandler, IEnumerator> action) => Add(onceHooks, key, action);
 
-        public static void RemoveHook(string key, Func<IGameModeHandler, IEnumerator> action)
-        {
-            if (hooks.TryGetValue(key, out var list)) list.Remove(action);
-        }
-
         /// <summary>Runs each hook of the key in turn, as the game mode does; once-hooks are then dropped.</summary>
         public static IEnumerator TriggerHook(string key)
         {
