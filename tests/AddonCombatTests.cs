@@ -1,4 +1,5 @@
 using System.Linq;
+using BepInEx.Logging;
 using ClientSideBlock;
 using CPCCore.Patches;
 using CPCCrafter.Patches;
@@ -49,7 +50,6 @@ namespace RoundsPatchworkPlus.Tests
         [Fact]
         public void LateAddonsGetTheirFixesOnceFromStart()
         {
-            ModSafetyFixesPatch.Apply(RoundsPatchworkPlusPlugin.HarmonyInstance);
             string[] lines =
             {
                 "DemonicPactPatch.PlayerPatchFullReset safety", "ModdingUtils.Patches.PlayerPatchFullReset safety",
@@ -58,6 +58,9 @@ namespace RoundsPatchworkPlus.Tests
                 "ZomC DoubleViEffect", "GauntletVisualEffect", "PCE SuperJumpEffect", "FixSoundEffect.Awake",
                 "PlasmaWeapon_Mono.UpdateChargeBar", "BossSlothPhysicsObject.Start", "RWV.OnDestroy safety",
             };
+            int active = ManualLogSource.Lines.FindIndex(l => l.Contains("engine active"));
+            foreach (string line in lines) Assert.InRange(ManualLogSource.Lines.FindIndex(l => l.Contains(line)), 0, active);
+            ModSafetyFixesPatch.Apply(RoundsPatchworkPlusPlugin.HarmonyInstance);
             foreach (string line in lines) Assert.Equal(1, TestHost.LogCount(line));
 
             var addons = typeof(RWV).Assembly;
@@ -107,6 +110,10 @@ namespace RoundsPatchworkPlus.Tests
                 mono.Call("Start");
                 Assert.Same(owner, type.GetField("player").GetValue(mono));
             }
+            var synced = Child<CloudMono>(Bullet(owner));
+            var sync = synced.gameObject.AddComponent<SyncProjectile>();
+            synced.Call("Start");
+            Assert.True(sync.active);
             var careen = Child<CareenMono>(Bullet(owner));
             careen.Call("Start");
             var reflect = careen.GetComponent<RayHitReflect>();

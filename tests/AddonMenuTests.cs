@@ -239,6 +239,11 @@ namespace RoundsPatchworkPlus.Tests
             Assert.Equal(new[] { b, a }, menu.cardObjectsInCategory["Root"]);
 
             CardManager.categories.Add("Root");
+            ToggleCardsMenuPatch.Postfix(menu);
+            Assert.Equal(new[] { a, b }, menu.cardObjectsInCategory["Root"]);
+            menu.cardObjectsInCategory["Root"].Reverse();
+            ToggleCardsMenuPatchNew.Postfix(menu);
+            Assert.Equal(new[] { a, b }, menu.cardObjectsInCategory["Root"]);
             menu.cardObjectsInCategory.Clear();
             ToggleCardsMenuPatch.Postfix(menu);
             ToggleCardsMenuPatchNew.Postfix(menu);

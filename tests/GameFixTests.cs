@@ -107,8 +107,8 @@ namespace RoundsPatchworkPlus.Tests
             var stats = Add<CharacterStatModifiers>();
             var reload = Add<ReloadTigger>(stats);
             stats.reloadTriggers.Add(reload);
-            UnityEngine.Object.Destroy(follow);
-            UnityEngine.Object.Destroy(reload);
+            UnityEngine.Object.Destroy(follow.gameObject);
+            UnityEngine.Object.Destroy(reload.gameObject);
             Assert.Empty(block.followers);
             Assert.Empty(stats.reloadTriggers);
             block.followers = null;
@@ -288,6 +288,10 @@ namespace RoundsPatchworkPlus.Tests
                 back.Call("Update");
                 Assert.Equal(1, backs);
                 Assert.Same(back.target, ListMenu.instance.selectedPage);
+                device.Action2.WasPressed = false;
+                page.Open();
+                back.Call("Update");
+                Assert.Equal(2, backs);
             }
             finally
             {

@@ -21,7 +21,9 @@ namespace RoundsPatchworkPlus.Tests
         [Fact]
         public void ApplyAgainInstallsNothingTwice()
         {
+            int applied = TestHost.LogCount("applied");
             ModSafetyFixesPatch.Apply(RoundsPatchworkPlusPlugin.HarmonyInstance);
+            Assert.Equal(applied, TestHost.LogCount("applied"));
             var info = Harmony.GetPatchInfo(AccessTools.Method(typeof(Player), nameof(Player.FullReset)));
             Assert.Single(info.Prefixes, p => p.owner == RoundsPatchworkPlusPlugin.ModId);
         }

@@ -30,7 +30,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 for (int i = go.transform.childCount - 1; i >= 0; i--) Destroy(go.transform.GetChild(i).gameObject);
-                foreach (Component c in go.components.ToList()) Destroy(c);
+                foreach (Component c in go.components.OrderBy(x => x is Transform).ToList()) Destroy(c);
                 go.transform.SetParent(null);
                 GameObject.scene.Remove(go);
             }

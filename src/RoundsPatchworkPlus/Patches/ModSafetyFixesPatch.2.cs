@@ -1389,10 +1389,14 @@ namespace RoundsPatchworkPlus.Patches
                         // Set even when RWF is absent, because the PointVisualizer and
                         // MapTransition postfixes are game types and apply on their own; the RWF
                         // parts have their own flag, so a later Apply reaches RWF when it loads
-                        // after this plugin.
+                        // after this plugin. Only a pass that installed something logs.
+                        bool installedFastTransitions = !_patchedFastTransitions || spotlightType != null || rwfType != null;
                         _patchedRwfFastTransitions = spotlightType != null || rwfType != null;
                         _patchedFastTransitions = true;
-                        RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] Fast round & point transition patches applied.");
+                        if (installedFastTransitions)
+                        {
+                            RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] Fast round & point transition patches applied.");
+                        }
                     }
                 }
                 catch { }
