@@ -1390,8 +1390,8 @@ namespace RoundsPatchworkPlus.Patches
                         // MapTransition postfixes are game types and apply on their own; the RWF
                         // parts have their own flag, so a later Apply reaches RWF when it loads
                         // after this plugin. Only a pass that installed something logs.
-                        bool installedFastTransitions = !_patchedFastTransitions || spotlightType != null || rwfType != null;
                         _patchedRwfFastTransitions = spotlightType != null || rwfType != null;
+                        bool installedFastTransitions = !_patchedFastTransitions || _patchedRwfFastTransitions;
                         _patchedFastTransitions = true;
                         if (installedFastTransitions)
                         {
