@@ -262,10 +262,12 @@ namespace RoundsPatchworkPlus.Tests
             gun.reloadTime = 0.75f;
             gun.reloadTimeAdd = 0.5f;
             gun.ammo = 3;
+            gun.numberOfProjectiles = 3;
             gun.damage = 1.35f;
             stats.health = 0.8f;
             Assert.Equal("-25% (+0.5s)", StatCalculator.GetStatValue("Reload time", gun, stats));
             Assert.Equal("+3", StatCalculator.GetStatValue("Ammo", gun, stats));
+            Assert.Equal("+2", StatCalculator.GetStatValue("Bullets", gun, stats));
             Assert.Equal("+35%", StatCalculator.GetStatValue("Damage", gun, stats));
             Assert.Equal("-20%", StatCalculator.GetStatValue("Health", gun, stats));
             Assert.Null(StatCalculator.GetStatValue("Attack speed", gun, stats));

@@ -154,6 +154,7 @@ public class Gun : MonoBehaviour
     public float reloadTime = 1f;
     public float reloadTimeAdd;
     public int ammo;
+    public int numberOfProjectiles = 1;
     public SoundShotModifier soundShotModifier;
     public SoundImpactModifier soundImpactModifier;
 }

@@ -869,8 +869,8 @@ namespace RoundsPatchworkPlus.Patches
                 }
                 else
                 {
-                    // A null result means there is no change worth showing; every branch returns
-                    // false, so the original calculator never runs.
+                    // A null result means there is no change worth showing; a matched stat
+                    // returns false, so the original calculator does not run for it.
                     __result = null;
                     return false;
                 }
@@ -974,8 +974,10 @@ namespace RoundsPatchworkPlus.Patches
                 }
             }
 
+            // With both the gun and the character stats there, only a stat outside the names
+            // above gets here, and the original calculator shows it.
             __result = null;
-            return false;
+            return gun != null && charStats != null;
         }
         catch (Exception ex)
         {
