@@ -16,10 +16,11 @@ public enum PickerType { Team, Player }
 
 public class ApplyCardStats : MonoBehaviour
 {
-    /// <summary>Gives this card to the picker.</summary>
+    /// <summary>Gives this card to the picker: every player of the team, or the one player.</summary>
     public void Pick(int pickerID, bool forcePick = false, PickerType pickerType = PickerType.Team)
     {
-        PlayerManager.instance.GetPlayerWithID(pickerID).data.currentCards.Add(GetComponent<CardInfo>());
+        foreach (Player p in PlayerManager.instance.players)
+            if ((pickerType == PickerType.Team ? p.teamID : p.playerID) == pickerID) p.data.currentCards.Add(GetComponent<CardInfo>());
     }
 }
 

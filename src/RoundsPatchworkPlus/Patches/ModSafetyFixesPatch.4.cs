@@ -406,7 +406,7 @@ namespace RoundsPatchworkPlus.Patches
                     {
                         // This fallback applies the stats locally and adds the card to the team's
                         // card bar.
-                        stats.Pick(player.playerID, true, PickerType.Team);
+                        stats.Pick(player.teamID, true, PickerType.Team);
                     }
                     
                     if (CardBarHandler.instance != null)

@@ -282,8 +282,28 @@ namespace RoundsPatchworkPlus.Patches
                     }
                 }
 
-                return result ?? EmptyCoroutine();
+                return result != null ? SafeHookCoroutine(result) : EmptyCoroutine();
             };
+        }
+
+        // An iterator hook throws while it is stepped, not when it is called, so each step is
+        // guarded too; an error ends the hook.
+        private static IEnumerator SafeHookCoroutine(IEnumerator hook)
+        {
+            while (true)
+            {
+                try
+                {
+                    if (!hook.MoveNext()) yield break;
+                }
+                catch (Exception ex)
+                {
+                    RoundsPatchworkPlusPlugin.Logger?.LogWarning($"[ROUNDS Patchwork Plus] Handled exception in GameMode hook: {ex.Message}");
+                    yield break;
+                }
+
+                yield return hook.Current;
+            }
         }
 
         #endregion

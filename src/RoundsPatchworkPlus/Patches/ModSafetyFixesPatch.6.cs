@@ -250,16 +250,14 @@ namespace RoundsPatchworkPlus.Patches
                 // that flag is treated as stuck.
                 bool openFromOutside = openFromOutsideField != null && (bool)openFromOutsideField.GetValue(null);
                 GameObject canvas = canvasField?.GetValue(null) as GameObject;
-                // The 'is not null' pattern skips Unity's overloaded null check, so a destroyed
-                // canvas object is not filtered out here.
-                if (canvas is not null && !openFromOutside && canvas.activeSelf)
+                if (canvas != null && !openFromOutside && canvas.activeSelf)
                 {
                     canvas.SetActive(false);
                     RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] CardMenuCanvasWatchdog: safely dismissed stuck ToggleCardsMenuHandler canvas.");
                 }
 
                 GameObject sandboxCanvas = AccessTools.Field(AccessTools.TypeByName("SandboxImprovements.Utilities.CardSpawnMenuHandler"), "cardMenuCanvas")?.GetValue(null) as GameObject;
-                if (sandboxCanvas is not null && sandboxCanvas.activeSelf)
+                if (sandboxCanvas != null && sandboxCanvas.activeSelf)
                 {
                     sandboxCanvas.SetActive(false);
                     RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] CardMenuCanvasWatchdog: safely dismissed stuck SandboxImprovements canvas.");
