@@ -437,11 +437,11 @@ namespace RoundsPatchworkPlus.Patches
                         MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Player_FullReset_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                         if (targetMethod != null)
                         {
-                            // Priority 800 is Harmony's Priority.First, so this prefix runs before
-                            // other mods' prefixes on FullReset. If it skips the original, their
-                            // later prefixes still run unless they check __runOriginal.
+                            // Priority.First makes this prefix run before other mods' prefixes on
+                            // FullReset. If it skips the original, their later prefixes still run
+                            // unless they check __runOriginal.
                             harmony.Patch(targetMethod,
-                                prefix: prefixMethod != null ? new HarmonyMethod(prefixMethod, 800) : null,
+                                prefix: prefixMethod != null ? new HarmonyMethod(prefixMethod, Priority.First) : null,
                                 postfix: null,
                                 transpiler: null,
                                 finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -608,7 +608,7 @@ namespace RoundsPatchworkPlus.Patches
                         if (targetMethod != null && prefixMethod != null)
                         {
                             harmony.Patch(targetMethod, 
-                                prefix: new HarmonyMethod(prefixMethod, 800), 
+                                prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -634,10 +634,10 @@ namespace RoundsPatchworkPlus.Patches
                         
                         if (targetRpc != null)
                         {
-                            // Prefix priority 800 (Priority.First) makes this null check run ahead
+                            // Priority.First makes this null check run ahead
                             // of other mods' prefixes on RPCA_DoHit.
                             harmony.Patch(targetRpc, 
-                                prefix: prefixRpc != null ? new HarmonyMethod(prefixRpc, 800) : null, 
+                                prefix: prefixRpc != null ? new HarmonyMethod(prefixRpc, Priority.First) : null, 
                                 finalizer: finalizerRpc != null ? new HarmonyMethod(finalizerRpc) : null);
                             // The flag tracks only RPCA_DoHit. Hit(HitInfo, bool) and Update below
                             // reuse the same finalizer in the same pass.
@@ -680,11 +680,11 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             if (targetMethod != null && prefixMethod != null)
                             {
-                                // The prefix runs first (800) so that remote players without local
+                                // The prefix runs first (Priority.First) so that remote players without local
                                 // CharacterData can be skipped. Safe_Null_Finalizer covers
                                 // anything the prefix misses.
                                 harmony.Patch(targetMethod, 
-                                    prefix: new HarmonyMethod(prefixMethod, 800), 
+                                    prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
                                     transpiler: null, 
                                     finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -713,7 +713,7 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo prefix = typeof(ModSafetyFixesPatch).GetMethod(nameof(Explosion_DoExplosionEffects_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                             MethodInfo finalizer = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             harmony.Patch(targetExpEffect, 
-                                prefix: prefix != null ? new HarmonyMethod(prefix, 800) : null, 
+                                prefix: prefix != null ? new HarmonyMethod(prefix, Priority.First) : null, 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizer != null ? new HarmonyMethod(finalizer) : null);
@@ -725,7 +725,7 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo prefix = typeof(ModSafetyFixesPatch).GetMethod(nameof(Explosion_Explode_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                             MethodInfo finalizer = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             harmony.Patch(targetExplode, 
-                                prefix: prefix != null ? new HarmonyMethod(prefix, 800) : null, 
+                                prefix: prefix != null ? new HarmonyMethod(prefix, Priority.First) : null, 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizer != null ? new HarmonyMethod(finalizer) : null);
@@ -805,10 +805,10 @@ namespace RoundsPatchworkPlus.Patches
                         MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                         if (targetMethod != null && prefixMethod != null)
                         {
-                            // The prefix runs at priority 800 and the null finalizer absorbs what
+                            // The prefix runs at Priority.First and the null finalizer absorbs what
                             // remains of Start's exceptions.
                             harmony.Patch(targetMethod, 
-                                prefix: new HarmonyMethod(prefixMethod, 800), 
+                                prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -887,7 +887,7 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo f1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             if (t1 != null && p1 != null)
                             {
-                                harmony.Patch(t1, new HarmonyMethod(p1, 800), null, null, new HarmonyMethod(f1), null);
+                                harmony.Patch(t1, new HarmonyMethod(p1, Priority.First), null, null, new HarmonyMethod(f1), null);
                                 // The flag reflects DisableCard only. FirstTimeStart below is
                                 // patched in the same pass but has no flag of its own.
                                 _patchedUnboundDisableCard = true;
@@ -898,7 +898,7 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo p2 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Unbound_CardManager_FirstTimeStart_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                             if (t2 != null && p2 != null)
                             {
-                                harmony.Patch(t2, new HarmonyMethod(p2, 800), null, null, new HarmonyMethod(f1), null);
+                                harmony.Patch(t2, new HarmonyMethod(p2, Priority.First), null, null, new HarmonyMethod(f1), null);
                             }
                         }
                     }
@@ -921,10 +921,10 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo prefixCalc = typeof(ModSafetyFixesPatch).GetMethod(nameof(StatCalculator_GetStatValue_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                             if (targetCalc != null && prefixCalc != null)
                             {
-                                // Priority 600 is Harmony's Priority.High. It is below the 800
-                                // used elsewhere, so a First-priority prefix from another patch on
-                                // GetStatValue would still run earlier.
-                                harmony.Patch(targetCalc, new HarmonyMethod(prefixCalc, 600), null, null, null, null);
+                                // Priority.High is below the Priority.First used elsewhere, so a
+                                // First-priority prefix from another patch on GetStatValue would
+                                // still run earlier.
+                                harmony.Patch(targetCalc, new HarmonyMethod(prefixCalc, Priority.High), null, null, null, null);
                                 _patchedStatReveal = true;
                                 RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] StatRevealMod 0.5% decimal truncation patch applied.");
                             }
@@ -1181,15 +1181,15 @@ namespace RoundsPatchworkPlus.Patches
 
                             if (_cachedUnboundSetupCardVisuals != null && patchSetupCardVisuals != null)
                             {
-                                // SetupCardVisuals takes the prefix at priority 800 together with
+                                // SetupCardVisuals takes the prefix at Priority.First together with
                                 // an optional postfix. The postfix runs even when the prefix skips
                                 // the original.
-                                harmony.Patch(_cachedUnboundSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, 800), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
+                                harmony.Patch(_cachedUnboundSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, Priority.First), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
                                 totalPatches++;
                             }
                             if (t2 != null && patchUpdateVisualsCardObj != null)
                             {
-                                harmony.Patch(t2, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, 800));
+                                harmony.Patch(t2, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
                                 totalPatches++;
                             }
                         }
@@ -1202,12 +1202,12 @@ namespace RoundsPatchworkPlus.Patches
 
                             if (_cachedSandboxSetupCardVisuals != null && patchSetupCardVisuals != null)
                             {
-                                harmony.Patch(_cachedSandboxSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, 800), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
+                                harmony.Patch(_cachedSandboxSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, Priority.First), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
                                 totalPatches++;
                             }
                             if (t2Sand != null && patchUpdateVisualsCardObj != null)
                             {
-                                harmony.Patch(t2Sand, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, 800));
+                                harmony.Patch(t2Sand, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
                                 totalPatches++;
                             }
                         }
@@ -1245,7 +1245,7 @@ namespace RoundsPatchworkPlus.Patches
                             if (targetMethod != null && prefixMethod != null)
                             {
                                 harmony.Patch(targetMethod, 
-                                    prefix: new HarmonyMethod(prefixMethod, 800), 
+                                    prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
                                     transpiler: null, 
                                     finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -1273,7 +1273,7 @@ namespace RoundsPatchworkPlus.Patches
                             if (targetMethod != null && prefixMethod != null)
                             {
                                 harmony.Patch(targetMethod, 
-                                    prefix: new HarmonyMethod(prefixMethod, 800), 
+                                    prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
                                     transpiler: null, 
                                     finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -1304,7 +1304,7 @@ namespace RoundsPatchworkPlus.Patches
                         if (targetColor1 != null && prefixColor != null)
                         {
                             harmony.Patch(targetColor1, 
-                                prefix: new HarmonyMethod(prefixColor, 800), 
+                                prefix: new HarmonyMethod(prefixColor, Priority.First), 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizerColor != null ? new HarmonyMethod(finalizerColor) : null);
@@ -1312,7 +1312,7 @@ namespace RoundsPatchworkPlus.Patches
                         if (targetColor2 != null && prefixColor != null)
                         {
                             harmony.Patch(targetColor2, 
-                                prefix: new HarmonyMethod(prefixColor, 800), 
+                                prefix: new HarmonyMethod(prefixColor, Priority.First), 
                                 postfix: null, 
                                 transpiler: null, 
                                 finalizer: finalizerColor != null ? new HarmonyMethod(finalizerColor) : null);
@@ -1417,7 +1417,7 @@ namespace RoundsPatchworkPlus.Patches
                             if (targetMethod != null && prefixMethod != null)
                             {
                                 harmony.Patch(targetMethod, 
-                                    prefix: new HarmonyMethod(prefixMethod, 800), 
+                                    prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
                                     transpiler: null, 
                                     finalizer: finalizerMethod != null ? new HarmonyMethod(finalizerMethod) : null);
@@ -1475,7 +1475,7 @@ namespace RoundsPatchworkPlus.Patches
                             if (targetMethod != null && prefixMethod != null)
                             {
                                 harmony.Patch(targetMethod, 
-                                    prefix: new HarmonyMethod(prefixMethod, 800), 
+                                    prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
                                     transpiler: null, 
                                     finalizer: finalizer != null ? new HarmonyMethod(finalizer) : null);
@@ -1577,7 +1577,7 @@ namespace RoundsPatchworkPlus.Patches
                                 MethodInfo prefixHit = typeof(ModSafetyFixesPatch).GetMethod(nameof(CPCCore_ProjectileHitPatchHit_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                                 MethodInfo finalizerHit = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                                 if (prefixHit != null)
-                                    harmony.Patch(targetHit, new HarmonyMethod(prefixHit, 800), null, null, new HarmonyMethod(finalizerHit), null);
+                                    harmony.Patch(targetHit, new HarmonyMethod(prefixHit, Priority.First), null, null, new HarmonyMethod(finalizerHit), null);
                             }
                         }
 
@@ -1590,7 +1590,7 @@ namespace RoundsPatchworkPlus.Patches
                                 MethodInfo prefixRpc = typeof(ModSafetyFixesPatch).GetMethod(nameof(CPCCore_ProjectileHitPatchRPCA_DoHit_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                                 MethodInfo finalizerRpc = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                                 if (prefixRpc != null)
-                                    harmony.Patch(targetRpc, new HarmonyMethod(prefixRpc, 800), null, null, new HarmonyMethod(finalizerRpc), null);
+                                    harmony.Patch(targetRpc, new HarmonyMethod(prefixRpc, Priority.First), null, null, new HarmonyMethod(finalizerRpc), null);
                             }
                         }
                         // Set once a CPCCore type is present, so a later Apply reaches CPCCore when
@@ -1616,9 +1616,9 @@ namespace RoundsPatchworkPlus.Patches
                         MethodInfo finalizerUpdate = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                         if (targetUpdate != null && prefixUpdate != null)
                         {
-                            // Positional form again: prefix at priority 800, then null postfix and
+                            // Positional form again: prefix at Priority.First, then null postfix and
                             // transpiler, then the finalizer.
-                            harmony.Patch(targetUpdate, new HarmonyMethod(prefixUpdate, 800), null, null, new HarmonyMethod(finalizerUpdate), null);
+                            harmony.Patch(targetUpdate, new HarmonyMethod(prefixUpdate, Priority.First), null, null, new HarmonyMethod(finalizerUpdate), null);
                             _patchedDuringReloadTrigger = true;
                             RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] DuringReloadTrigger.Update NRE safety patch applied.");
                         }

@@ -749,7 +749,7 @@ namespace RoundsPatchworkPlus.Patches
 
         [HarmonyPatch(typeof(CharacterSelectionInstance), "Update")]
         [HarmonyPrefix]
-        [HarmonyPriority(800)]
+        [HarmonyPriority(Priority.First)]
         [HarmonyBefore("io.modauthor.rounds.rwf")]
         public static bool CharacterSelectionInstance_Update_Prefix(CharacterSelectionInstance __instance, ref float ___counter)
         {
