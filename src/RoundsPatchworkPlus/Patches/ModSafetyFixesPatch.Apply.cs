@@ -502,10 +502,9 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (!_patchedCosmicRounds)
                     {
-                        // Despite its name, this is a transpiler. The same transpiler and
-                        // finalizer are applied to every Start method in
-                        // CosmicRoundsProjectileTypes.
-                        MethodInfo finalizerTranspiler = typeof(ModSafetyFixesPatch).GetMethod(nameof(CosmicRounds_Start_Transpiler), BindingFlags.NonPublic | BindingFlags.Static);
+                        // The same transpiler and finalizer are applied to every Start method
+                        // in CosmicRoundsProjectileTypes.
+                        MethodInfo transpilerCosmicStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(CosmicRounds_Start_Transpiler), BindingFlags.NonPublic | BindingFlags.Static);
                         MethodInfo finalizerCosmicStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(CosmicRounds_Start_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                         
                         MethodInfo prefixCareenStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(CareenMono_Start_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
@@ -538,7 +537,7 @@ namespace RoundsPatchworkPlus.Patches
 
                                     harmony.Patch(targetMethod, 
                                         prefix: prefixPatch, 
-                                        transpiler: finalizerTranspiler != null ? new HarmonyMethod(finalizerTranspiler) : null, 
+                                        transpiler: transpilerCosmicStart != null ? new HarmonyMethod(transpilerCosmicStart) : null, 
                                         finalizer: finalizerCosmicStart != null ? new HarmonyMethod(finalizerCosmicStart) : null);
                                     // Incremented only for Start. The DoHitEffect patch below is
                                     // not counted.
@@ -826,21 +825,21 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (!_patchedOnDestroyCleanup)
                     {
-                        MethodInfo t1 = AccessTools.Method(typeof(EmpowerStopBlockObjectFollow), "OnDestroy");
-                        MethodInfo p1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(EmpowerStopBlockObjectFollow_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                        MethodInfo f1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
-                        if (t1 != null && p1 != null)
+                        MethodInfo targetBlockFollow = AccessTools.Method(typeof(EmpowerStopBlockObjectFollow), "OnDestroy");
+                        MethodInfo prefixBlockFollow = typeof(ModSafetyFixesPatch).GetMethod(nameof(EmpowerStopBlockObjectFollow_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                        MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
+                        if (targetBlockFollow != null && prefixBlockFollow != null)
                         {
                             // Positional arguments run prefix, postfix, transpiler, finalizer,
-                            // then IL manipulator. f1 is passed in the finalizer slot.
-                            harmony.Patch(t1, new HarmonyMethod(p1), null, null, new HarmonyMethod(f1), null);
+                            // then IL manipulator. finalizerMethod is passed in the finalizer slot.
+                            harmony.Patch(targetBlockFollow, new HarmonyMethod(prefixBlockFollow), null, null, new HarmonyMethod(finalizerMethod), null);
                         }
 
-                        MethodInfo t2 = AccessTools.Method(typeof(ReloadTigger), "OnDestroy");
-                        MethodInfo p2 = typeof(ModSafetyFixesPatch).GetMethod(nameof(ReloadTigger_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                        if (t2 != null && p2 != null)
+                        MethodInfo targetReloadTrigger = AccessTools.Method(typeof(ReloadTigger), "OnDestroy");
+                        MethodInfo prefixReloadTrigger = typeof(ModSafetyFixesPatch).GetMethod(nameof(ReloadTigger_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                        if (targetReloadTrigger != null && prefixReloadTrigger != null)
                         {
-                            harmony.Patch(t2, new HarmonyMethod(p2), null, null, new HarmonyMethod(f1), null);
+                            harmony.Patch(targetReloadTrigger, new HarmonyMethod(prefixReloadTrigger), null, null, new HarmonyMethod(finalizerMethod), null);
                         }
 
                         // Set regardless of which of the two game OnDestroy targets were found, so
@@ -855,14 +854,14 @@ namespace RoundsPatchworkPlus.Patches
                         Type rwvType = AccessTools.TypeByName("RoundsWithViewers.RWV");
                         if (rwvType != null)
                         {
-                            MethodInfo t3 = AccessTools.Method(rwvType, "OnDestroy");
-                            MethodInfo p3 = typeof(ModSafetyFixesPatch).GetMethod(nameof(RoundsWithViewers_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                            MethodInfo f1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
+                            MethodInfo targetRwv = AccessTools.Method(rwvType, "OnDestroy");
+                            MethodInfo prefixRwv = typeof(ModSafetyFixesPatch).GetMethod(nameof(RoundsWithViewers_OnDestroy_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                            MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             // RoundsWithViewers is patched when the finalizer exists, even without
                             // its prefix. The finalizer alone still absorbs OnDestroy exceptions.
-                            if (t3 != null && f1 != null)
+                            if (targetRwv != null && finalizerMethod != null)
                             {
-                                harmony.Patch(t3, p3 != null ? new HarmonyMethod(p3) : null, null, null, new HarmonyMethod(f1), null);
+                                harmony.Patch(targetRwv, prefixRwv != null ? new HarmonyMethod(prefixRwv) : null, null, null, new HarmonyMethod(finalizerMethod), null);
                                 _patchedRwvOnDestroy = true;
                                 RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] RoundsWithViewers RWV.OnDestroy safety patch applied.");
                             }
@@ -882,23 +881,23 @@ namespace RoundsPatchworkPlus.Patches
                         if (cardMgrType != null)
                         {
                             // Only the DisableCard(CardInfo, bool) overload is guarded.
-                            MethodInfo t1 = AccessTools.Method(cardMgrType, "DisableCard", new Type[] { typeof(CardInfo), typeof(bool) });
-                            MethodInfo p1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Unbound_DisableCard_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                            MethodInfo f1 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
-                            if (t1 != null && p1 != null)
+                            MethodInfo targetDisableCard = AccessTools.Method(cardMgrType, "DisableCard", new Type[] { typeof(CardInfo), typeof(bool) });
+                            MethodInfo prefixDisableCard = typeof(ModSafetyFixesPatch).GetMethod(nameof(Unbound_DisableCard_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                            MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
+                            if (targetDisableCard != null && prefixDisableCard != null)
                             {
-                                harmony.Patch(t1, new HarmonyMethod(p1, Priority.First), null, null, new HarmonyMethod(f1), null);
+                                harmony.Patch(targetDisableCard, new HarmonyMethod(prefixDisableCard, Priority.First), null, null, new HarmonyMethod(finalizerMethod), null);
                                 // The flag reflects DisableCard only. FirstTimeStart below is
                                 // patched in the same pass but has no flag of its own.
                                 _patchedUnboundDisableCard = true;
                                 RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] UnboundLib CardManager.DisableCard safety patch applied.");
                             }
 
-                            MethodInfo t2 = AccessTools.Method(cardMgrType, "FirstTimeStart");
-                            MethodInfo p2 = typeof(ModSafetyFixesPatch).GetMethod(nameof(Unbound_CardManager_FirstTimeStart_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
-                            if (t2 != null && p2 != null)
+                            MethodInfo targetFirstTimeStart = AccessTools.Method(cardMgrType, "FirstTimeStart");
+                            MethodInfo prefixFirstTimeStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(Unbound_CardManager_FirstTimeStart_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+                            if (targetFirstTimeStart != null && prefixFirstTimeStart != null)
                             {
-                                harmony.Patch(t2, new HarmonyMethod(p2, Priority.First), null, null, new HarmonyMethod(f1), null);
+                                harmony.Patch(targetFirstTimeStart, new HarmonyMethod(prefixFirstTimeStart, Priority.First), null, null, new HarmonyMethod(finalizerMethod), null);
                             }
                         }
                     }
@@ -1166,16 +1165,16 @@ namespace RoundsPatchworkPlus.Patches
                             _cachedUnboundSetupCardVisuals = AccessTools.Method(unboundMenuType, "SetupCardVisuals", new Type[] { typeof(CardInfo), typeof(GameObject) });
                             // Matches only UpdateVisualsCardObj(GameObject, bool?). The nullable
                             // bool must stay in the lookup for this overload to be found.
-                            MethodInfo t2 = AccessTools.Method(unboundMenuType, "UpdateVisualsCardObj", new Type[] { typeof(GameObject), typeof(bool?) });
-                            MethodInfo tStart = AccessTools.Method(unboundMenuType, "Start");
+                            MethodInfo targetUpdateVisuals = AccessTools.Method(unboundMenuType, "UpdateVisualsCardObj", new Type[] { typeof(GameObject), typeof(bool?) });
+                            MethodInfo targetStart = AccessTools.Method(unboundMenuType, "Start");
 
                             MethodInfo patchStartPrefix = typeof(ModSafetyFixesPatch).GetMethod(nameof(ToggleCardsMenuHandler_Start_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                             MethodInfo patchStartPostfix = typeof(ModSafetyFixesPatch).GetMethod(nameof(ToggleCardsMenuHandler_Start_Postfix), BindingFlags.NonPublic | BindingFlags.Static);
-                            if (tStart != null)
+                            if (targetStart != null)
                             {
                                 // Start is patched even if only one of its prefix or postfix
                                 // resolved. Harmony accepts null for either.
-                                harmony.Patch(tStart, prefix: patchStartPrefix != null ? new HarmonyMethod(patchStartPrefix) : null, postfix: patchStartPostfix != null ? new HarmonyMethod(patchStartPostfix) : null);
+                                harmony.Patch(targetStart, prefix: patchStartPrefix != null ? new HarmonyMethod(patchStartPrefix) : null, postfix: patchStartPostfix != null ? new HarmonyMethod(patchStartPostfix) : null);
                                 totalPatches++;
                             }
 
@@ -1187,9 +1186,9 @@ namespace RoundsPatchworkPlus.Patches
                                 harmony.Patch(_cachedUnboundSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, Priority.First), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
                                 totalPatches++;
                             }
-                            if (t2 != null && patchUpdateVisualsCardObj != null)
+                            if (targetUpdateVisuals != null && patchUpdateVisualsCardObj != null)
                             {
-                                harmony.Patch(t2, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
+                                harmony.Patch(targetUpdateVisuals, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
                                 totalPatches++;
                             }
                         }
@@ -1198,16 +1197,16 @@ namespace RoundsPatchworkPlus.Patches
                         if (sandboxMenuType != null && !_patchedSandboxLazyVisuals)
                         {
                             _cachedSandboxSetupCardVisuals = AccessTools.Method(sandboxMenuType, "SetupCardVisuals", new Type[] { typeof(CardInfo), typeof(GameObject) });
-                            MethodInfo t2Sand = AccessTools.Method(sandboxMenuType, "UpdateVisualsCardObj", new Type[] { typeof(GameObject), typeof(bool?) });
+                            MethodInfo targetSandboxUpdateVisuals = AccessTools.Method(sandboxMenuType, "UpdateVisualsCardObj", new Type[] { typeof(GameObject), typeof(bool?) });
 
                             if (_cachedSandboxSetupCardVisuals != null && patchSetupCardVisuals != null)
                             {
                                 harmony.Patch(_cachedSandboxSetupCardVisuals, prefix: new HarmonyMethod(patchSetupCardVisuals, Priority.First), postfix: postSetupCardVisuals != null ? new HarmonyMethod(postSetupCardVisuals) : null);
                                 totalPatches++;
                             }
-                            if (t2Sand != null && patchUpdateVisualsCardObj != null)
+                            if (targetSandboxUpdateVisuals != null && patchUpdateVisualsCardObj != null)
                             {
-                                harmony.Patch(t2Sand, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
+                                harmony.Patch(targetSandboxUpdateVisuals, prefix: new HarmonyMethod(patchUpdateVisualsCardObj, Priority.First));
                                 totalPatches++;
                             }
                         }
@@ -1434,7 +1433,7 @@ namespace RoundsPatchworkPlus.Patches
                 // ==========================================
                 try
                 {
-                    if (!_patchedMapShffuler)
+                    if (!_patchedGameModeHooks)
                     {
                         Type type = typeof(UnboundLib.GameModes.GameModeManager);
                         // The exact (string, Func<IGameModeHandler, IEnumerator>) signature is
@@ -1452,7 +1451,7 @@ namespace RoundsPatchworkPlus.Patches
                             // they are registered.
                             harmony.Patch(targetAddOnce, prefix: new HarmonyMethod(prefixAdd));
                         }
-                        _patchedMapShffuler = true;
+                        _patchedGameModeHooks = true;
                         RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] GameModeManager hook null-safety wrapper applied.");
                     }
                 }
@@ -1566,12 +1565,12 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (!_patchedCpcCoreHit)
                     {
-                        Type cpcType1 = AccessTools.TypeByName("CPCCore.Patches.ProjectileHitPatchHit");
-                        if (cpcType1 != null)
+                        Type hitPatchType = AccessTools.TypeByName("CPCCore.Patches.ProjectileHitPatchHit");
+                        if (hitPatchType != null)
                         {
                             // These targets are CPCCore's own Harmony postfixes. The prefix runs
                             // before that postfix body, not before the game's ProjectileHit.
-                            MethodInfo targetHit = AccessTools.Method(cpcType1, "Postfix");
+                            MethodInfo targetHit = AccessTools.Method(hitPatchType, "Postfix");
                             if (targetHit != null)
                             {
                                 MethodInfo prefixHit = typeof(ModSafetyFixesPatch).GetMethod(nameof(CPCCore_ProjectileHitPatchHit_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
@@ -1581,10 +1580,10 @@ namespace RoundsPatchworkPlus.Patches
                             }
                         }
 
-                        Type cpcType2 = AccessTools.TypeByName("CPCCore.Patches.ProjectileHitPatchRPCA_DoHit");
-                        if (cpcType2 != null)
+                        Type rpcPatchType = AccessTools.TypeByName("CPCCore.Patches.ProjectileHitPatchRPCA_DoHit");
+                        if (rpcPatchType != null)
                         {
-                            MethodInfo targetRpc = AccessTools.Method(cpcType2, "Postfix");
+                            MethodInfo targetRpc = AccessTools.Method(rpcPatchType, "Postfix");
                             if (targetRpc != null)
                             {
                                 MethodInfo prefixRpc = typeof(ModSafetyFixesPatch).GetMethod(nameof(CPCCore_ProjectileHitPatchRPCA_DoHit_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
@@ -1595,7 +1594,7 @@ namespace RoundsPatchworkPlus.Patches
                         }
                         // Set once a CPCCore type is present, so a later Apply reaches CPCCore when
                         // it loads after this plugin.
-                        if (cpcType1 != null || cpcType2 != null)
+                        if (hitPatchType != null || rpcPatchType != null)
                         {
                             _patchedCpcCoreHit = true;
                             RoundsPatchworkPlusPlugin.Logger?.LogInfo("[ROUNDS Patchwork Plus] CPCCore bullet collision & damage safety guards applied.");
@@ -1706,14 +1705,13 @@ namespace RoundsPatchworkPlus.Patches
                         {
                             MethodInfo targetAwake = AccessTools.Method(type, "Awake");
                             MethodInfo targetStart = AccessTools.Method(type, "Start");
-                            // The field is named for a postfix, but it is passed in the finalizer
-                            // slot. It runs after Awake even when Awake throws.
-                            MethodInfo postfixAwake = typeof(ModSafetyFixesPatch).GetMethod(nameof(ASK_Main_Awake_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
+                            // The finalizer runs after Awake even when Awake throws.
+                            MethodInfo finalizerAwake = typeof(ModSafetyFixesPatch).GetMethod(nameof(ASK_Main_Awake_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             MethodInfo prefixStart = typeof(ModSafetyFixesPatch).GetMethod(nameof(ASK_Main_Start_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
 
-                            if (targetAwake != null && postfixAwake != null)
+                            if (targetAwake != null && finalizerAwake != null)
                             {
-                                harmony.Patch(targetAwake, finalizer: new HarmonyMethod(postfixAwake));
+                                harmony.Patch(targetAwake, finalizer: new HarmonyMethod(finalizerAwake));
                             }
                             if (targetStart != null && prefixStart != null)
                             {

@@ -986,11 +986,11 @@ namespace RoundsPatchworkPlus.Patches
                     _fieldWwmCanDrawCurses = curseManagerType.GetField("canDrawCurses", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 }
 
-                Type moddingUtilsOptionsType = AccessTools.TypeByName("ModdingUtils.Utils.Cards");
-                if (moddingUtilsOptionsType != null)
+                Type moddingUtilsCardsType = AccessTools.TypeByName("ModdingUtils.Utils.Cards");
+                if (moddingUtilsCardsType != null)
                 {
-                    object moddingUtilsCards = moddingUtilsOptionsType.GetProperty("instance", BindingFlags.Static | BindingFlags.Public)?.GetValue(null);
-                    MethodInfo miCardHasCategory = moddingUtilsOptionsType.GetMethod("CardHasCategory", BindingFlags.Instance | BindingFlags.Public);
+                    object moddingUtilsCards = moddingUtilsCardsType.GetProperty("instance", BindingFlags.Static | BindingFlags.Public)?.GetValue(null);
+                    MethodInfo miCardHasCategory = moddingUtilsCardsType.GetMethod("CardHasCategory", BindingFlags.Instance | BindingFlags.Public);
                     if (moddingUtilsCards != null && miCardHasCategory != null)
                     {
                         object curseCategory = _fieldWwmCurseCategory?.GetValue(__instance);

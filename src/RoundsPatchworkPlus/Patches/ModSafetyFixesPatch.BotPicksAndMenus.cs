@@ -28,8 +28,8 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (_charExtGetAddDataMethod != null && _charExtIsBotProp != null)
                     {
-                        object add = _charExtGetAddDataMethod.Invoke(null, new object[] { p.data });
-                        if (add != null && (bool)_charExtIsBotProp.GetValue(add, null))
+                        object additionalData = _charExtGetAddDataMethod.Invoke(null, new object[] { p.data });
+                        if (additionalData != null && (bool)_charExtIsBotProp.GetValue(additionalData, null))
                         {
                             return true;
                         }
@@ -119,16 +119,16 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (_moddingCharExtGetAddDataMethod != null && _moddingCharExtIsMinionMember != null)
                     {
-                        object add2 = _moddingCharExtGetAddDataMethod.Invoke(null, new object[] { p.data });
-                        if (add2 != null)
+                        object moddingAdditionalData = _moddingCharExtGetAddDataMethod.Invoke(null, new object[] { p.data });
+                        if (moddingAdditionalData != null)
                         {
                             if (_moddingCharExtIsMinionMember is PropertyInfo pi)
                             {
-                                if ((bool)pi.GetValue(add2, null)) return true;
+                                if ((bool)pi.GetValue(moddingAdditionalData, null)) return true;
                             }
                             else if (_moddingCharExtIsMinionMember is FieldInfo fi)
                             {
-                                if ((bool)fi.GetValue(add2)) return true;
+                                if ((bool)fi.GetValue(moddingAdditionalData)) return true;
                             }
                         }
                     }

@@ -64,7 +64,7 @@ namespace RoundsPatchworkPlus.Patches
         private static bool _patchedFastTransitions = false;
         private static bool _patchedRwfFastTransitions = false;
         private static bool _patchedCpcHit = false;
-        private static bool _patchedMapShffuler = false;
+        private static bool _patchedGameModeHooks = false;
         private static bool _patchedGauntletVisual = false;
         private static bool _patchedMenuDictionarySafety = false;
         private static bool _patchedCpcCoreHit = false;
