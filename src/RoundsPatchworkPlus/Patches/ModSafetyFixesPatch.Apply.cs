@@ -706,7 +706,7 @@ namespace RoundsPatchworkPlus.Patches
                     {
                         // DoExplosionEffects is matched only with the (Collider2D, float, float)
                         // parameters.
-                        MethodInfo targetExpEffect = AccessTools.Method(typeof(Explosion), "DoExplosionEffects", new Type[] { typeof(UnityEngine.Collider2D), typeof(float), typeof(float) });
+                        MethodInfo targetExpEffect = AccessTools.Method(typeof(Explosion), "DoExplosionEffects", new Type[] { typeof(Collider2D), typeof(float), typeof(float) });
                         if (targetExpEffect != null)
                         {
                             MethodInfo prefix = typeof(ModSafetyFixesPatch).GetMethod(nameof(Explosion_DoExplosionEffects_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
@@ -1438,8 +1438,8 @@ namespace RoundsPatchworkPlus.Patches
                         Type type = typeof(UnboundLib.GameModes.GameModeManager);
                         // The exact (string, Func<IGameModeHandler, IEnumerator>) signature is
                         // required. A hook overload with another delegate type is left unpatched.
-                        MethodInfo targetAdd = AccessTools.Method(type, "AddHook", new Type[] { typeof(string), typeof(Func<UnboundLib.GameModes.IGameModeHandler, System.Collections.IEnumerator>) });
-                        MethodInfo targetAddOnce = AccessTools.Method(type, "AddOnceHook", new Type[] { typeof(string), typeof(Func<UnboundLib.GameModes.IGameModeHandler, System.Collections.IEnumerator>) });
+                        MethodInfo targetAdd = AccessTools.Method(type, "AddHook", new Type[] { typeof(string), typeof(Func<UnboundLib.GameModes.IGameModeHandler, IEnumerator>) });
+                        MethodInfo targetAddOnce = AccessTools.Method(type, "AddOnceHook", new Type[] { typeof(string), typeof(Func<UnboundLib.GameModes.IGameModeHandler, IEnumerator>) });
                         MethodInfo prefixAdd = typeof(ModSafetyFixesPatch).GetMethod(nameof(GameModeManager_AddHook_Prefix), BindingFlags.NonPublic | BindingFlags.Static);
                         if (targetAdd != null && prefixAdd != null)
                         {

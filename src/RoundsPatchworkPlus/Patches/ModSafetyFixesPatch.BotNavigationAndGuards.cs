@@ -474,7 +474,7 @@ namespace RoundsPatchworkPlus.Patches
                 {
                     if (__instance.timeStop < 0.2f)
                     {
-                        _hitStopStuckTimer += UnityEngine.Time.unscaledDeltaTime;
+                        _hitStopStuckTimer += Time.unscaledDeltaTime;
                         if (_hitStopStuckTimer > 0.45f)
                         {
                             __instance.timeStop = 1.0f;
@@ -488,7 +488,7 @@ namespace RoundsPatchworkPlus.Patches
 
                     if (__instance.gameOverTime < 0.5f)
                     {
-                        _gameOverStuckTimer += UnityEngine.Time.unscaledDeltaTime;
+                        _gameOverStuckTimer += Time.unscaledDeltaTime;
                         if (_gameOverStuckTimer > 0.6f)
                         {
                             __instance.gameOverTime = 1.0f;
@@ -548,13 +548,12 @@ namespace RoundsPatchworkPlus.Patches
             try
             {
                 // Custom fallback exclusively for CardManager.FirstTimeStart
-                System.Type cardManagerType = GetTypeSafe("UnboundLib.Utils.CardManager");
+                Type cardManagerType = GetTypeSafe("UnboundLib.Utils.CardManager");
                 if (cardManagerType == null)
                     return true;
 
                 // 1. Sort cards for deterministic identity
-                object cardsObj = GetFieldSafe(cardManagerType, "cards")?.GetValue(null);
-                System.Collections.IDictionary dict = cardsObj as System.Collections.IDictionary;
+                IDictionary dict = GetFieldSafe(cardManagerType, "cards")?.GetValue(null) as IDictionary;
                 if (dict != null)
                 {
                     List<string> sortedKeys = new List<string>();
@@ -565,10 +564,10 @@ namespace RoundsPatchworkPlus.Patches
                     }
                     sortedKeys.Sort(StringComparer.Ordinal);
 
-                    List<System.Collections.DictionaryEntry> entries = new List<System.Collections.DictionaryEntry>();
+                    List<DictionaryEntry> entries = new List<DictionaryEntry>();
                     foreach (string key in sortedKeys)
                     {
-                        entries.Add(new System.Collections.DictionaryEntry(key, dict[key]));
+                        entries.Add(new DictionaryEntry(key, dict[key]));
                     }
                     dict.Clear();
                     foreach (var entry in entries)
@@ -640,13 +639,13 @@ namespace RoundsPatchworkPlus.Patches
                     categories.AddRange(normalizedCats);
 
                     FieldInfo catBoolsField = GetFieldSafe(cardManagerType, "categoryBools");
-                    System.Collections.IDictionary catBools = catBoolsField?.GetValue(null) as System.Collections.IDictionary;
+                    IDictionary catBools = catBoolsField?.GetValue(null) as IDictionary;
                     if (catBools == null)
                     {
                         Type catBoolsType = catBoolsField?.FieldType ?? typeof(Dictionary<string, object>);
                         try
                         {
-                            catBools = Activator.CreateInstance(catBoolsType) as System.Collections.IDictionary;
+                            catBools = Activator.CreateInstance(catBoolsType) as IDictionary;
                             catBoolsField?.SetValue(null, catBools);
                         }
                         catch { }
@@ -668,7 +667,7 @@ namespace RoundsPatchworkPlus.Patches
                                     object binding = bindConfigBool?.Invoke(null, new object[] { "Card categories", cat, true, null });
                                     if (binding != null)
                                     {
-                                        catBools[(object)cat] = binding;
+                                        catBools[cat] = binding;
                                     }
                                 }
                             }
@@ -684,7 +683,7 @@ namespace RoundsPatchworkPlus.Patches
                 object allCardsValue = null;
                 try { allCardsValue = allCardsProp?.GetValue(null, null); } catch { }
 
-                System.Collections.IEnumerable callbacks = callbacksField?.GetValue(null) as System.Collections.IEnumerable;
+                IEnumerable callbacks = callbacksField?.GetValue(null) as IEnumerable;
                 if (callbacks != null && allCardsValue != null)
                 {
                     foreach (object cb in callbacks)

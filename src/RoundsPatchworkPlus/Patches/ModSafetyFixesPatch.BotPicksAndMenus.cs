@@ -99,8 +99,7 @@ namespace RoundsPatchworkPlus.Patches
                         foreach (var b in behaviours)
                         {
                             if (b == null) continue;
-                            Type t = b.GetType();
-                            string name = t.Name;
+                            string name = b.GetType().Name;
 
                             // Matched by simple type name, so these AI classes are found without a
                             // reference to their assembly.
@@ -145,7 +144,7 @@ namespace RoundsPatchworkPlus.Patches
                         foreach (Component comp in comps)
                         {
                             if (comp == null || comp.GetType().Name.IndexOf("TextMeshPro", StringComparison.OrdinalIgnoreCase) < 0) continue;
-                            System.Reflection.PropertyInfo textProp = AccessTools.Property(comp.GetType(), "text");
+                            PropertyInfo textProp = AccessTools.Property(comp.GetType(), "text");
                             string txt = textProp?.GetValue(comp, null) as string;
                             // A name label containing "[BOT]" in any letter case marks the player
                             // as a bot.
@@ -264,7 +263,7 @@ namespace RoundsPatchworkPlus.Patches
                             object cardPickerAI = AccessTools.Field(pickerAI.GetType(), "cardPickerAI")?.GetValue(pickerAI);
                             if (cardPickerAI != null)
                             {
-                                System.Reflection.MethodInfo aiPickMethod = cardPickerAI.GetType().GetMethod("PickCard", new Type[] { typeof(List<CardInfo>) });
+                                MethodInfo aiPickMethod = cardPickerAI.GetType().GetMethod("PickCard", new Type[] { typeof(List<CardInfo>) });
                                 if (aiPickMethod != null)
                                 {
                                     int originalPickrID = -1;
@@ -383,7 +382,7 @@ namespace RoundsPatchworkPlus.Patches
                 Type utilsCardsType = AccessTools.TypeByName("ModdingUtils.Utils.Cards");
                 if (utilsCardsType != null)
                 {
-                    System.Reflection.MethodInfo assignMethod = AccessTools.Method(utilsCardsType, "RPCA_AssignCard", new Type[] { typeof(string), typeof(int), typeof(bool), typeof(string), typeof(float), typeof(float), typeof(bool) });
+                    MethodInfo assignMethod = AccessTools.Method(utilsCardsType, "RPCA_AssignCard", new Type[] { typeof(string), typeof(int), typeof(bool), typeof(string), typeof(float), typeof(float), typeof(bool) });
                     if (assignMethod != null)
                     {
                         // On success the fallback path is never tried, so a card is never applied
@@ -436,7 +435,7 @@ namespace RoundsPatchworkPlus.Patches
                 Type cardManagerType = AccessTools.TypeByName("UnboundLib.Cards.CardManager");
                 if (cardManagerType != null)
                 {
-                    System.Reflection.MethodInfo getMethod = AccessTools.Method(cardManagerType, "GetCardInfoWithName", new Type[] { typeof(string) });
+                    MethodInfo getMethod = AccessTools.Method(cardManagerType, "GetCardInfoWithName", new Type[] { typeof(string) });
                     if (getMethod != null)
                     {
                         return getMethod.Invoke(null, new object[] { name }) as CardInfo;
@@ -456,7 +455,7 @@ namespace RoundsPatchworkPlus.Patches
                 Type epStateType = AccessTools.TypeByName("EveryonePicks.State");
                 if (epStateType != null)
                 {
-                    System.Reflection.FieldInfo phaseActiveField = AccessTools.Field(epStateType, "phaseActive");
+                    FieldInfo phaseActiveField = AccessTools.Field(epStateType, "phaseActive");
                     if (phaseActiveField != null)
                     {
                         bool phaseActive = (bool)phaseActiveField.GetValue(null);
@@ -527,7 +526,7 @@ namespace RoundsPatchworkPlus.Patches
                     var svField = AccessTools.Field(toggleType, "scrollViews");
                     if (svField != null)
                     {
-                        System.Collections.IDictionary dict = svField.GetValue(null) as System.Collections.IDictionary;
+                        IDictionary dict = svField.GetValue(null) as IDictionary;
                         // Cached scroll views and card objects are cleared so a repeated Start
                         // rebuilds them rather than reusing objects from an earlier menu.
                         if (dict != null)
@@ -536,7 +535,7 @@ namespace RoundsPatchworkPlus.Patches
                     var cardField = AccessTools.Field(toggleType, "cardObjs");
                     if (cardField != null)
                     {
-                        System.Collections.IDictionary dict = cardField.GetValue(null) as System.Collections.IDictionary;
+                        IDictionary dict = cardField.GetValue(null) as IDictionary;
                         if (dict != null)
                             dict.Clear();
                     }
@@ -549,14 +548,14 @@ namespace RoundsPatchworkPlus.Patches
                     var svField = AccessTools.Field(sbType, "ScrollViews");
                     if (svField != null)
                     {
-                        System.Collections.IDictionary dict = svField.GetValue(null) as System.Collections.IDictionary;
+                        IDictionary dict = svField.GetValue(null) as IDictionary;
                         if (dict != null)
                             dict.Clear();
                     }
                     var cardField = AccessTools.Field(sbType, "cardObjs");
                     if (cardField != null)
                     {
-                        System.Collections.IDictionary dict = cardField.GetValue(null) as System.Collections.IDictionary;
+                        IDictionary dict = cardField.GetValue(null) as IDictionary;
                         if (dict != null)
                             dict.Clear();
                     }
@@ -684,7 +683,7 @@ namespace RoundsPatchworkPlus.Patches
                     object audioMixer = AccessTools.Field(svmType, "audioMixer")?.GetValue(inst);
                     if (audioMixer == null) return false;
 
-                    System.Array matchingGroups = AccessTools.Method(audioMixer.GetType(), "FindMatchingGroups", new Type[] { typeof(string) })?.Invoke(audioMixer, new object[] { "SFX" }) as System.Array;
+                    Array matchingGroups = AccessTools.Method(audioMixer.GetType(), "FindMatchingGroups", new Type[] { typeof(string) })?.Invoke(audioMixer, new object[] { "SFX" }) as Array;
                     if (matchingGroups == null || matchingGroups.Length == 0)
                         return false;
                 }
@@ -752,7 +751,7 @@ namespace RoundsPatchworkPlus.Patches
 
         private static Type GetTypeSafe(string fullName)
         {
-            foreach (var asm in System.AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 try
                 {
@@ -778,7 +777,7 @@ namespace RoundsPatchworkPlus.Patches
                     {
                         Component c = p as Component;
                         // Only active portals whose Exit flag is false are collected.
-                        if (c != null && c != null && c.gameObject.activeInHierarchy && !(bool)exitField.GetValue(c))
+                        if (c != null && c.gameObject.activeInHierarchy && !(bool)exitField.GetValue(c))
                         {
                             targetList.Add(c.transform.position);
                         }
@@ -795,7 +794,7 @@ namespace RoundsPatchworkPlus.Patches
         {
             try
             {
-                int now = System.Environment.TickCount;
+                int now = Environment.TickCount;
                 // Scans run at most once every 3000 ms; zero marks "never scanned", so the first
                 // call always scans. The int subtraction stays correct when TickCount wraps.
                 if (now - _lastTeleportScanTicks < 3000 && _lastTeleportScanTicks != 0)

@@ -286,7 +286,7 @@ namespace RoundsPatchworkPlus.Patches
     /// Swallowing the exception and forcing MoveNext to return false ends the coroutine on its
     /// first failure instead of letting Unity keep stepping a broken iterator.
     /// </summary>
-    private static System.Exception HitCoroutine_MoveNext_Finalizer(System.Exception __exception, ref bool __result)
+    private static Exception HitCoroutine_MoveNext_Finalizer(Exception __exception, ref bool __result)
     {
         if (__exception != null)
         {
@@ -325,7 +325,7 @@ namespace RoundsPatchworkPlus.Patches
         return true;
     }
 
-    private static System.Exception CyberCardEffect_CreateFrame_Finalizer(System.Exception __exception)
+    private static Exception CyberCardEffect_CreateFrame_Finalizer(Exception __exception)
     {
         return null;
     }
@@ -390,7 +390,7 @@ namespace RoundsPatchworkPlus.Patches
         return true;
     }
 
-    private static System.Exception Player_FullReset_Finalizer(System.Exception __exception)
+    private static Exception Player_FullReset_Finalizer(Exception __exception)
     {
         return null;
     }
@@ -551,7 +551,7 @@ namespace RoundsPatchworkPlus.Patches
         return true;
     }
 
-    private static System.Exception CosmicRounds_Start_Finalizer(System.Exception __exception)
+    private static Exception CosmicRounds_Start_Finalizer(Exception __exception)
     {
         if (__exception != null)
         {
@@ -602,7 +602,7 @@ namespace RoundsPatchworkPlus.Patches
     /// A thrown hit effect is reported as hasToReturn, the same result the prefix uses when it
     /// gives up, so callers see one consistent outcome.
     /// </summary>
-    private static System.Exception RayHitReflect_DoHitEffect_Finalizer(System.Exception __exception, ref HasToReturn __result)
+    private static Exception RayHitReflect_DoHitEffect_Finalizer(Exception __exception, ref HasToReturn __result)
     {
         if (__exception != null)
         {
@@ -633,7 +633,7 @@ namespace RoundsPatchworkPlus.Patches
         }
     }
 
-    private static System.Exception ProjectileHit_RPCA_DoHit_Finalizer(System.Exception __exception)
+    private static Exception ProjectileHit_RPCA_DoHit_Finalizer(Exception __exception)
     {
         return null;
     }
@@ -720,7 +720,7 @@ namespace RoundsPatchworkPlus.Patches
     /// Returning false from MoveNext when it throws makes the coroutine stop, so an error ends that
     /// coroutine only.
     /// </summary>
-    private static System.Exception Coroutine_MoveNext_Finalizer(System.Exception __exception, ref bool __result)
+    private static Exception Coroutine_MoveNext_Finalizer(Exception __exception, ref bool __result)
     {
         if (__exception != null)
         {
@@ -852,7 +852,7 @@ namespace RoundsPatchworkPlus.Patches
                     // Example: reloadTime 0.75 and reloadTimeAdd 0.5 give "-25% (+0.5s)".
                     float reloadPercent = (reloadTime - 1f) * 100f;
                     string percentStr = (reloadPercent >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs(reloadPercent)) + "%";
-                    string secondsStr = (reloadTimeAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs((double)reloadTimeAdd)) + "s";
+                    string secondsStr = (reloadTimeAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs(reloadTimeAdd)) + "s";
                     __result = $"{percentStr} ({secondsStr})";
                     return false;
                 }
@@ -864,7 +864,7 @@ namespace RoundsPatchworkPlus.Patches
                 }
                 else if (reloadTimeAddChanged)
                 {
-                    __result = (reloadTimeAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs((double)reloadTimeAdd)) + "s";
+                    __result = (reloadTimeAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs(reloadTimeAdd)) + "s";
                     return false;
                 }
                 else
@@ -881,7 +881,7 @@ namespace RoundsPatchworkPlus.Patches
                 if (Math.Abs(ammoAdd) >= 0.0001f)
                 {
                     // Ammo is shown as a signed count with no unit, for example 3 becomes "+3".
-                    __result = (ammoAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs((double)ammoAdd));
+                    __result = (ammoAdd >= 0 ? "+" : "-") + FormatStatNumber(Math.Abs(ammoAdd));
                     return false;
                 }
                 else
@@ -1020,7 +1020,7 @@ namespace RoundsPatchworkPlus.Patches
 
     // --- REMAINING FINAL EDGE CASE SAFETY FIXES ---
 
-    private static System.Exception AIPathfindModule_AttemptPathfindToTarget_Finalizer(System.Exception __exception, ref object __result)
+    private static Exception AIPathfindModule_AttemptPathfindToTarget_Finalizer(Exception __exception, ref object __result)
     {
         if (__exception != null)
         {
@@ -1030,7 +1030,7 @@ namespace RoundsPatchworkPlus.Patches
         return null;
     }
 
-    private static System.Exception Safe_Null_Finalizer(System.Exception __exception)
+    private static Exception Safe_Null_Finalizer(Exception __exception)
     {
         return null;
     }
