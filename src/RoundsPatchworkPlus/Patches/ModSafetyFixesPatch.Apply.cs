@@ -145,7 +145,7 @@ namespace RoundsPatchworkPlus.Patches
                 catch { }
 
                 // ==========================================
-                // DECKCUSTOMIZATION GETAHEMECOLOR PREFIX (RWF PLAYERSPOTLIGHT/GOBACK COLOR FIX)
+                // DECKCUSTOMIZATION GETTHEMECOLOR PREFIX (RWF PLAYERSPOTLIGHT/GOBACK COLOR FIX)
                 // ==========================================
                 try
                 {

@@ -239,7 +239,7 @@ namespace RoundsPatchworkPlus.Patches
 
         #endregion
 
-        #region CPCrafter & Isolation Fixes
+        #region CPCCrafter & Isolation Fixes
 
         private static bool CPCCrafter_ProjHitPatch_Prefix(ProjectileHit __0, ref HitInfo hit)
         {

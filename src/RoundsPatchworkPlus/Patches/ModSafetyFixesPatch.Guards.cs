@@ -1016,9 +1016,7 @@ namespace RoundsPatchworkPlus.Patches
 
     #endregion
 
-    #region Final_Edge_Cases
-
-    // --- REMAINING FINAL EDGE CASE SAFETY FIXES ---
+    #region Shared_Finalizers_And_Bot_Reflection
 
     private static Exception AIPathfindModule_AttemptPathfindToTarget_Finalizer(Exception __exception, ref object __result)
     {
