@@ -633,8 +633,8 @@ namespace RoundsPatchworkPlus.Patches
                         
                         if (targetRpc != null)
                         {
-                            // Priority.First makes this null check run ahead
-                            // of other mods' prefixes on RPCA_DoHit.
+                            // Priority.First makes this null check run ahead of other mods'
+                            // prefixes on RPCA_DoHit.
                             harmony.Patch(targetRpc, 
                                 prefix: prefixRpc != null ? new HarmonyMethod(prefixRpc, Priority.First) : null, 
                                 finalizer: finalizerRpc != null ? new HarmonyMethod(finalizerRpc) : null);
@@ -679,9 +679,9 @@ namespace RoundsPatchworkPlus.Patches
                             MethodInfo finalizerMethod = typeof(ModSafetyFixesPatch).GetMethod(nameof(Safe_Null_Finalizer), BindingFlags.NonPublic | BindingFlags.Static);
                             if (targetMethod != null && prefixMethod != null)
                             {
-                                // The prefix runs first (Priority.First) so that remote players without local
-                                // CharacterData can be skipped. Safe_Null_Finalizer covers
-                                // anything the prefix misses.
+                                // The prefix runs first (Priority.First) so that remote players
+                                // without local CharacterData can be skipped. Safe_Null_Finalizer
+                                // covers anything the prefix misses.
                                 harmony.Patch(targetMethod, 
                                     prefix: new HarmonyMethod(prefixMethod, Priority.First), 
                                     postfix: null, 
